@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using TORDALOR.Crypto;
 using Resources = CryptoClient.Properties.Resources;
 
 namespace CryptoClient

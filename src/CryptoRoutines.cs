@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
+using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 
@@ -105,6 +106,42 @@ namespace CryptoClient
     public FileData_Decrypt(Guid ID, string InputFile, long InputFileSize, string OutputFile, X509Certificate2 Certificate) : base(ID, InputFile, InputFileSize, OutputFile)
     {
       this.Certificate = Certificate;
+    }
+  }
+
+  /// <summary>
+  /// Криптографические процедуры программы.
+  /// </summary>
+  public static class CryptoRoutines
+  {
+    public enum Status { None, OK, Error }
+
+    /// <summary>
+    /// Состояние проверки подписи и сертификата подписчика.
+    /// </summary>
+    public class SignatureStatus
+    {
+      public X509Certificate2 Certificate;
+      public Status CertificateStatus;
+      public string CertificateErrorMessage;
+      public Status Status;
+      public string ErrorMessage;
+    }
+
+    public delegate string EnterPinDelegate(string Serial, bool Repeat);
+
+    /// <summary>
+    /// Политика проверки цепочек сертификатов: цепочки строит X509Chain в ValidateCertificate,
+    /// устанавливать нечего, поэтому возвращается S_OK.
+    /// </summary>
+    public static int InstallCertDllVerifyCertificateChainPolicy()
+    {
+      return 0;
+    }
+
+    public static DialogResult ShowTimeStampInfo(IWin32Window Owner, object Reserved, TimeStamp TimeStamp)
+    {
+      return TimeStampInfo.Show(Owner, TimeStamp);
     }
   }
 }

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using System.Drawing;
 using System.ComponentModel;
+using CryptoClient.Wizard;
 
 
 namespace CryptoClient

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
 using SPS.UI;
-using CryptoRoutines;
+using static CryptoClient.CryptoRoutines;
 
 namespace CryptoClient
 {

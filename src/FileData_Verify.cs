@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using SPS.Crypto;
-using SPS.Crypto.CMS;
-using CryptoRoutines;
+using static SPS.Crypto.CMS;
+using Signature = SPS.Crypto.CMS.Signature;
+using static CryptoClient.CryptoRoutines;
 
 namespace CryptoClient
 {

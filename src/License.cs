@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using SPS.UI.License;
 using SPS.Crypto; 
-using DataGridViewsRoutines;
+using static CryptoClient.DataGridViewsRoutines;
 using System.Threading; 
 
 namespace CryptoClient

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using CryptoClient.UpdateService;
+using Version = System.Version;
 using TORDALOR.Utility.Reflection;
 
 namespace CryptoClient
@@ -57,7 +58,7 @@ namespace CryptoClient
         }
 
         private static string productID = CryptoClient.Properties.Resources.ProductID_CryptoClient;
-        private static string updateURL = "http://update.example:80/TORDALOR.Update.Services/UpdateService/";
+        private static string updateURL = System.Configuration.ConfigurationManager.AppSettings["UpdateServiceUrl"] ?? "http://update.example:80/TORDALOR.Update.Services/UpdateService/";
 
         private class UpdateInfoEventArgs
         {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using DataGridViewsRoutines;
+using static CryptoClient.DataGridViewsRoutines;
 
 namespace CryptoClient
 {

@@ -5,7 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 
 using SPS.Crypto;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
 
 
 namespace CryptoClient

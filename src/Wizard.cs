@@ -5,7 +5,7 @@ using System.Xml;
 using System.Diagnostics;
 using System.Reflection;
 using SPS.UI.WinForms.Wizard.Common;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
 using System.Security.Cryptography.X509Certificates;
 
 namespace CryptoClient

@@ -278,7 +278,7 @@ namespace CryptoClient.MainForm
         /// </summary>
         private void Licenses_Click(object sender, EventArgs e)
         {
-            LicensesBox.ShowBox(this, SPS.UI.License.Product.CryptoClient);
+            new Licenses().ShowDialog(this);
         }
 
         /// <summary>

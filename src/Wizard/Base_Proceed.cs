@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CryptoClient.Properties;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
 using SPS.UI.WinForms.CertificateStore;
 using SPS.UI.WinForms.Wizard;
 

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
 using SPS.Crypto;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
 using CryptoClient.Wizard;
 
 namespace CryptoClient.Wizard {

@@ -8,9 +8,9 @@ using System.Security.Cryptography.Xml;
 using SPS.UI.WinForms.CertificateStore;
 using Signature = SPS.Crypto.CMS.Signature;
 using TimeStamp = SPS.Crypto.CMS.TimeStamp;
-using CryptoRoutines = CryptoClient.Routines.CryptoRoutines;
-using DataGridViewsRoutines = CryptoClient.Routines.DataGridViewsRoutines;
-using MouseRoutines = CryptoClient.Routines.MouseRoutines;
+using CryptoRoutines = CryptoClient.CryptoRoutines;
+using DataGridViewsRoutines = CryptoClient.DataGridViewsRoutines;
+using MouseRoutines = CryptoClient.MouseRoutines;
 
 namespace CryptoClient.Wizard
 {

@@ -9,9 +9,7 @@ using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 
 using SPS.Crypto;
-using SPS.Crypto.CMS;
-using SPS.Crypto.Routines;
-using SPS.UI.WindowsForms;
+using static SPS.Crypto.CMS;
 
 namespace CryptoClient.Wizard
 {

@@ -2,9 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using SPS.Crypto.Auxiliary;
-using SPS.Crypto.Routines;
-using SPS.UI.WindowsForms;
 
 namespace CryptoClient.Wizard
 {

@@ -4,8 +4,6 @@ using SPS.Crypto;
 using CryptoClient;
 using CryptoClient.Wizard;
 using SPS.UI;
-using SPS.Sys;
-using CryptoClient.Wizard.Pages;
 using System.IO;
 using System.Collections.Generic;
 

@@ -8,11 +8,7 @@ using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
-using Crypto;
 using CryptoClient.Wizard;
-using TORDALOR.UI;
-using SocketTORDALOR;
-using TORDALOR.Crypto;
 
 namespace CryptoClient.Wizard
 {

@@ -12,7 +12,7 @@ using Org.BouncyCastle.X509.Extension;
 using Org.BouncyCastle.X509.Store;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.Ocsp;
-using Org.BouncyCastle.Util.Collections;
+using Org.BouncyCastle.Utilities.Collections;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Asn1.Cms;
@@ -21,14 +21,12 @@ using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Math;
 
 using SPS.Crypto;
-using SPS.Security;
 using SPS.UI.WinForms.Wizard;
 using SPS.UI.WinForms;
 using SPS.Cards;
 
 using CryptoClient.Properties;
 
-using SPS.CAdES.Services.Client;
 
 namespace CryptoClient.Wizard
 {

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Reflection;
 
 using SPS.UI.WinForms.Wizard.Steps;
-using SPS.Crypto.CMS;
+using static SPS.Crypto.CMS;
 using CryptoClient.Properties;
 using FilesGrid = DataGridViewsRoutines.DataGridViewFilesGridWrapper;
 using System.Drawing;

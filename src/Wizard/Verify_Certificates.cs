@@ -11,8 +11,8 @@ using SPS.Crypto;
 using SPS.UI.WinForms.CertificateStore;
 
 using CryptoClient;
-using DataGridViewsRoutines;
-using MouseRoutines;
+using static CryptoClient.DataGridViewsRoutines;
+using static CryptoClient.MouseRoutines;
 using CryptoClient.Properties;
 
 using Signature = SPS.Crypto.CMS.Signature;
