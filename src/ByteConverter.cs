@@ -90,7 +90,7 @@ namespace CryptoClient
                     {
                         long remainder;
                         long result = Math.DivRem((long)Bytes, 1024, out remainder);
-                        ulong RoundedRemainder = MathRound((ulong)remainder, 1);
+                        ulong RoundedRemainder = (ulong)Math.Round(remainder * 10.0 / 1024, MidpointRounding.AwayFromZero);
 
                         // Rounding can carry to 10; the carry goes into the whole part and the
                         // decimal resets to 0.
@@ -110,7 +110,7 @@ namespace CryptoClient
                     {
                         long remainder;
                         long result = Math.DivRem((long)Bytes, 1024*1024, out remainder);
-                        ulong RoundedRemainder = MathRound((ulong)remainder, 1);
+                        ulong RoundedRemainder = (ulong)Math.Round(remainder * 10.0 / (1024*1024), MidpointRounding.AwayFromZero);
 
                         if (RoundedRemainder > 9)
                         {
@@ -125,7 +125,7 @@ namespace CryptoClient
                     {
                         long remainder;
                         long result = Math.DivRem((long)Bytes, 1024*1024*1024, out remainder);
-                        ulong RoundedRemainder = MathRound((ulong)remainder, 1);
+                        ulong RoundedRemainder = (ulong)Math.Round(remainder * 10.0 / (1024*1024*1024), MidpointRounding.AwayFromZero);
 
                         if (RoundedRemainder > 9)
                         {

@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using SPS.UI.WinForms.CertificateStore;
 using SPS.Crypto;
 using System.Security.Cryptography.Xml;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient
 {

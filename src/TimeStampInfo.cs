@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 using SPS.Crypto;
 using static SPS.Crypto.CMS;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 
 namespace CryptoClient

@@ -9,6 +9,7 @@ using SPS.UI.WinForms.CertificateStore;
 using System.Security.Cryptography.X509Certificates;
 
 using CryptoClient.Properties;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 #endregion
 

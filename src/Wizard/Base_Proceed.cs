@@ -31,6 +31,7 @@ namespace CryptoClient.Wizard
 
         protected volatile bool Pass;
         protected volatile bool Abort;
+        protected volatile bool Closed;
         protected long AllFilesLength;
         protected long AllFilesDone;
         protected long CurrentFileLength;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using SPS.Crypto;
 using SPS.UI.WinForms.CertificateStore;
 using CryptoClient.Properties;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient.Wizard
 {

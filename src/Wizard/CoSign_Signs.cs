@@ -11,6 +11,7 @@ using TimeStamp = SPS.Crypto.CMS.TimeStamp;
 using CryptoRoutines = CryptoClient.CryptoRoutines;
 using DataGridViewsRoutines = CryptoClient.DataGridViewsRoutines;
 using MouseRoutines = CryptoClient.MouseRoutines;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient.Wizard
 {

@@ -14,6 +14,8 @@ using static SPS.Crypto.CMS.API;
 using SPS.UI.WinForms;
 using SPS.UI.WinForms.CertificateStore;
 using CertificateStore = SPS.UI.WinForms.CertificateStore.CertificateStore;
+using Signature = SPS.Crypto.CMS.Signature;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient.Wizard
 {

@@ -7,6 +7,7 @@ using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using SPS.Crypto;
 using SPS.UI.WinForms.CertificateStore;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient.Wizard
 {

@@ -14,6 +14,7 @@ namespace CryptoClient.Wizard
 	using System.Resources;
 
 	using System.ComponentModel;
+	using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 	/// <summary>
 	/// Wizard page that collects the signing certificates and the chain inclusion option into

@@ -8,7 +8,7 @@ using System.Reflection;
 using SPS.UI.WinForms.Wizard.Steps;
 using static SPS.Crypto.CMS;
 using CryptoClient.Properties;
-using FilesGrid = DataGridViewsRoutines.DataGridViewFilesGridWrapper;
+using FilesGrid = CryptoClient.Wizard.FilesGrid;
 using System.Drawing;
 using System.ComponentModel;
 

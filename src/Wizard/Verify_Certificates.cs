@@ -17,6 +17,7 @@ using CryptoClient.Properties;
 
 using Signature = SPS.Crypto.CMS.Signature;
 using TimeStamp = SPS.Crypto.CMS.TimeStamp;
+using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient.Wizard
 {

@@ -72,15 +72,9 @@ namespace SPS.UI.WinForms.CertificateStore
             certificatesGrid.MultiSelect = multiSelect;
             Text = multiSelect ? "Выбор сертификатов" : "Выбор сертификата";
 
-            X509Certificate2Collection list;
-            if (multiSelect)
-            {
-                list = LoadCertificates(type, issuerSerials, null, certificates);
-            }
-            else
-            {
-                list = LoadCertificates(type, issuerSerials, certificates, null);
-            }
+            X509Certificate2Collection list = multiSelect
+                ? LoadCertificates(type, issuerSerials, null, certificates)
+                : LoadCertificates(type, issuerSerials, certificates, null);
             certificatesGrid.Certificates = list;
             certificatesGrid.Sort("Column_Subject", System.ComponentModel.ListSortDirection.Ascending);
 
