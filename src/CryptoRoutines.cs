@@ -112,7 +112,7 @@ namespace CryptoClient
   /// <summary>
   /// Криптографические процедуры программы.
   /// </summary>
-  public static class CryptoRoutines
+  public static partial class CryptoRoutines
   {
     public enum Status { None, OK, Error }
 
