@@ -46,17 +46,17 @@ namespace CryptoClient.MainForm
       // 
       LinkLabel_Title.Font = new Font( "Verdana", 9.75F, FontStyle.Bold, GraphicsUnit.Point, ( (byte)( 204 ) ) );
       LinkLabel_Title.LinkBehavior = LinkBehavior.HoverUnderline;
-      LinkLabel_Title.Location = new Point( 3, 3 );
+      LinkLabel_Title.Location = new Point( 3, 1 );
       LinkLabel_Title.Name = "LinkLabel_Title";
-      LinkLabel_Title.Size = new Size( 554, 18 );
+      LinkLabel_Title.Size = new Size( 554, 16 );
       LinkLabel_Title.TabIndex = 0;
       // 
       // Label_Description
       // 
       Label_Description.ForeColor = Color.FromArgb( 147, 149, 152 );
-      Label_Description.Location = new Point( 3, 22 );
+      Label_Description.Location = new Point( 3, 18 );
       Label_Description.Name = "Label_Description";
-      Label_Description.Size = new Size( 554, 20 );
+      Label_Description.Size = new Size( 554, 15 );
       Label_Description.TabIndex = 1;
       // 
       // Item
@@ -68,7 +68,7 @@ namespace CryptoClient.MainForm
       Controls.Add( Label_Description );
       Cursor = Cursors.Hand;
       Name = "Item";
-      Size = new Size( 560, 45 );
+      Size = new Size( 560, 34 );
       ResumeLayout( false );
     }
   }

@@ -50,7 +50,7 @@ namespace CryptoClient.Wizard
             this.ResumeLayout(false);
 
             foreach (FileData_AddSign Task in Context.Tasks)
-                filesGrid.AddFile(Task.ID, Task.InputFile, Task.InputFileSize, new CryptoClient.FilesGrid.CellText(false, Task.OutputFile));
+                filesGrid.AddFile(Task.ID, Task.InputFile, Task.InputFileSize, new CryptoClient.Wizard.FilesGrid.CellText(false, Task.OutputFile));
 
             сertificatesGrid.Certificates = FileData_AddSign.Certificates;
 

@@ -49,16 +49,29 @@ namespace CryptoClient.Tests
     }
 
     /// <summary>
+    /// Text of the message box that open shows (closed at once).
+    /// </summary>
+    public static string MessageText(Action open)
+    {
+      string text = null;
+      // Mono's message box draws its text itself and keeps it in a private field.
+      Modal<Form>(open, box => text = string.Join("\n", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+        .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))));
+      return text;
+    }
+
+    /// <summary>
     /// Runs open (which shows a modal form of type T), hands the form to check once it is shown, then closes it.
     /// </summary>
     public static void Modal<T>(Action open, Action<T> check) where T : Form
     {
       Exception error = null;
       bool seen = false;
+      Form[] before = Application.OpenForms.Cast<Form>().ToArray();
       System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
       timer.Tick += delegate
       {
-        T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+        T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && !before.Contains(f));
         if (form == null) return;
         timer.Stop();
         seen = true;

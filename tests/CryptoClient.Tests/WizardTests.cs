@@ -1,0 +1,67 @@
+using System.IO;
+using CryptoClient.Properties;
+using CryptoClient.Wizard;
+using SPS.UI.WinForms.Wizard.Common;
+using Xunit;
+
+namespace CryptoClient.Tests
+{
+  public class WizardTests
+  {
+    static Wizard<FileData_Encrypt> EncryptWizard(int start)
+    {
+      // As MainForm.Form.Encrypt_Click creates it.
+      return new Wizard<FileData_Encrypt>(Resources.WizardConfig_Encrypt, new WizardContext<FileData_Encrypt>(), start, false, Resources.fj_logo);
+    }
+
+    [Fact]
+    public void EncryptWizardGreetingNextAndBack()
+    {
+      Ui.Run(() =>
+      {
+        Wizard<FileData_Encrypt> wizard = EncryptWizard(0);
+        wizard.Show();
+        Assert.IsType<GreetingPage<WizardContext<FileData_Encrypt>>>(wizard.Engine.ActivePage);
+        Assert.DoesNotContain(Resources.ProgramNameAlias, wizard.Text);
+
+        Ui.Click(wizard.NextButton);
+        Assert.IsType<Encrypt_Files>(wizard.Engine.ActivePage);
+
+        Ui.Click(wizard.PrevButton);
+        Assert.IsType<GreetingPage<WizardContext<FileData_Encrypt>>>(wizard.Engine.ActivePage);
+        wizard.Close();
+        Assert.True(wizard.IsDisposed);
+      });
+    }
+
+    [Fact]
+    public void FilesPageRefusesNextWithoutFilesAndListsAddedFiles()
+    {
+      string file = Path.GetTempFileName();
+      File.WriteAllBytes(file, new byte[1123]);
+      try
+      {
+        Ui.Run(() =>
+        {
+          Wizard<FileData_Encrypt> wizard = EncryptWizard(1);
+          wizard.Show();
+          Encrypt_Files page = (Encrypt_Files)wizard.Engine.ActivePage;
+
+          Assert.Contains(Resources.Base_Files_NoFiles, Ui.MessageText(() => Ui.Click(wizard.NextButton)));
+          Assert.Same(page, wizard.Engine.ActivePage);
+
+          FilesGrid grid = Ui.Find<FilesGrid>(page, "filesGrid");
+          grid.AddFiles(new[] { file });
+          Assert.Equal(1, grid.Rows.Count);
+          Assert.Equal("1,1 " + Resources.ByteConverter_Kilobyte, grid.Rows[0].Cells["Column_Length"].ToolTipText);
+          Assert.Equal(file + Resources.DefaultEncryptExtension, grid.GetRowsOutputFile(grid.Rows[0]).Text);
+          wizard.Close();
+        });
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+    }
+  }
+}
