@@ -104,8 +104,8 @@ namespace CryptoClient.Wizard
 						// starts.
 						outputStream = new Base64BinaryStream(
 							new FileStream( task.OutputFile, FileMode.Create, FileAccess.Write ),
-							( ( Wizard.FileData_Encrypt.Base64 ) ?
-								Base64BinaryStream.ConvertType.ToBase64 : Base64BinaryStream.ConvertType.FromBase64 ) );
+							( ( FileData_Encrypt.Base64 ) ?
+								Base64BinaryStream.ConvertType.ToBase64 : Base64BinaryStream.ConvertType.ToBinary ) );
 					}
 					catch ( Exception ex )
 					{

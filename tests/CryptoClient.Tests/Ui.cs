@@ -43,6 +43,21 @@ namespace CryptoClient.Tests
       typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
     }
 
+    /// <summary>
+    /// Pumps the message loop until the condition holds (work on other threads posts back to this one).
+    /// </summary>
+    public static void WaitFor(Func<bool> condition)
+    {
+      DateTime end = DateTime.Now.AddSeconds(60);
+      while (!condition())
+      {
+        if (DateTime.Now > end)
+          throw new TimeoutException();
+        Application.DoEvents();
+        Thread.Sleep(20);
+      }
+    }
+
     public static T Find<T>(Control parent, string name) where T : Control
     {
       return (T)parent.Controls.Find(name, true).First();

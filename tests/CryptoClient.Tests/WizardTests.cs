@@ -63,5 +63,20 @@ namespace CryptoClient.Tests
         File.Delete(file);
       }
     }
+  
+    [Fact]
+    public void ClosingFromTheProceedPageAsksThePage()
+    {
+      Ui.Run(() =>
+      {
+        Wizard<FileData_Encrypt> wizard = EncryptWizard(3);
+        wizard.Show();
+        Assert.IsType<Encrypt_Proceed>(wizard.Engine.ActivePage);
+        // The page asks whether to close; the question is dismissed without a yes.
+        Assert.Contains((string)SPS.UI.WinForms.Wizard.UIStrings.QCloseWizard, Ui.MessageText(() => wizard.Close()));
+        Assert.False(wizard.IsDisposed);
+        wizard.Dispose();
+      });
+    }
   }
 }
