@@ -94,9 +94,12 @@ namespace CryptoClient.Wizard
 
         private void LoadTasks()
         {
+            dataGridView.Rows.Clear();
             foreach (FileData_Decrypt task in Context.Tasks)
             {
-                int idx = dataGridView.Rows.Add();
+                DataGridViewRow newRow = new DataGridViewRow { Tag = task.ID };
+                newRow.CreateCells(dataGridView);
+                int idx = dataGridView.Rows.Add(newRow);
                 dataGridView.Rows[idx].Tag = task.ID;
                 dataGridView.Rows[idx].Cells["Column_InputFile"].Value = task.InputFile;
 

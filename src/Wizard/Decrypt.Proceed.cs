@@ -164,7 +164,8 @@ namespace CryptoClient.Wizard
 			filesGrid.Column_OutputFile.HeaderText = Resources.Decrypt_File;
 			filesGrid.Column_OutputFile.ToolTipText = Resources.Decrypt_File;
 
-			filesGrid.Columns.Add(Column_Certificate);
+			if (!filesGrid.Columns.Contains(Column_Certificate))
+				filesGrid.Columns.Add(Column_Certificate);
 
 			((System.ComponentModel.ISupportInitialize)filesGrid).EndInit();
 

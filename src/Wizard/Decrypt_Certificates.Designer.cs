@@ -12,7 +12,7 @@ namespace CryptoClient.Wizard
 		private DataGridViewsRoutines.DataGridViewLinkColumn_ColorFix Column_CertificateEx;
 		private System.Windows.Forms.DataGridViewButtonColumn Column_CertificateButton;
 
-        private System.Windows.Forms.GroupBox collapsableGroupBox_IssuerSerials;
+        private CryptoClient.CollapsableGroupBox collapsableGroupBox_IssuerSerials;
         private System.Windows.Forms.DataGridView dataGridView_IssuerSerials;
         private DataGridViewsRoutines.DataGridViewLinkColumn_ColorFix Column_IssuerSerials;
 
@@ -50,7 +50,7 @@ namespace CryptoClient.Wizard
 			this.Column_CertificateEx = new DataGridViewsRoutines.DataGridViewLinkColumn_ColorFix();
 			this.Column_CertificateButton = new System.Windows.Forms.DataGridViewButtonColumn();
 
-            this.collapsableGroupBox_IssuerSerials = new System.Windows.Forms.GroupBox();
+            this.collapsableGroupBox_IssuerSerials = new CryptoClient.CollapsableGroupBox();
             this.dataGridView_IssuerSerials = new System.Windows.Forms.DataGridView();
             this.Column_IssuerSerials = new DataGridViewsRoutines.DataGridViewLinkColumn_ColorFix();
 
@@ -189,6 +189,7 @@ namespace CryptoClient.Wizard
             this.collapsableGroupBox_IssuerSerials.TabIndex = 1;
             this.collapsableGroupBox_IssuerSerials.TabStop = true;
             this.collapsableGroupBox_IssuerSerials.Text = CryptoClient.Properties.Resources.Text_EncryptMessageIssuerSerials;
+            this.collapsableGroupBox_IssuerSerials.CollapsedEvent += new System.EventHandler(this.collapsableGroupBox_IssuerSerials_CollapsedEvent);
             // 
             // dataGridView_IssuerSerials
             // 
