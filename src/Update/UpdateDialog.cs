@@ -259,7 +259,7 @@ namespace CryptoClient.Update
                 string extension = "";
                 if (FileRoutines.GetFileExtension(msiFileName, ref extension))
                 {
-                    if (extension.Equals(".exe"))
+                    if (extension.Equals(".exe", StringComparison.OrdinalIgnoreCase))
                     {
                         ProcessStartInfo processStartInfo = new ProcessStartInfo();
                         processStartInfo.FileName = msiFileName;
@@ -270,7 +270,7 @@ namespace CryptoClient.Update
                     }
                     else
                     {
-                        if (extension.Equals(".msp"))
+                        if (extension.Equals(".msp", StringComparison.OrdinalIgnoreCase))
                         {
                             ProcessStartInfo processStartInfo = new ProcessStartInfo();
                             processStartInfo.FileName = "msiexec.exe";
@@ -279,6 +279,8 @@ namespace CryptoClient.Update
 
                             Process.Start(processStartInfo);
                         }
+                        else
+                            throw new NotSupportedException(msiFileName);
                     }
                 }
 
@@ -288,6 +290,8 @@ namespace CryptoClient.Update
             }
             catch (Exception Ex)
             {
+                button_Update.Enabled = true;
+                collapsableGroupBox_Settings.Enabled = true;
                 MessageBox.Show(String.Format(Resources.Text_InstallUpdateError, Ex.Message), Resources.Text_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
