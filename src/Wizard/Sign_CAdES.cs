@@ -35,7 +35,13 @@ namespace CryptoClient.Wizard
         /// </summary>
         public override Boolean SkeepMe()
         {
-            // The page is skipped in GOST token mode.
+            // The page is skipped in GOST token mode, and its options from an earlier visit do not apply there.
+            if (FileData_Sign.TokenGostMode)
+            {
+                FileData_Sign.CAdES_ConnectionSettings = null;
+                FileData_Sign.MessageTimestamp_TSA = FileData_Sign.SignatureTimestamp_TSA = null;
+                FileData_Sign.SignerLocation = false;
+            }
             return FileData_Sign.TokenGostMode;
         }
 

@@ -83,6 +83,7 @@ namespace CryptoClient.Wizard
 			| System.Windows.Forms.AnchorStyles.Right)));
 			this.certificatesGrid.DataGridView_BackgroundColor = System.Drawing.SystemColors.Window;
 			this.certificatesGrid.DataGridView_DefaultCellStyle_BackColor = System.Drawing.SystemColors.Window;
+			this.certificatesGrid.dataGridView.ContextMenuStrip = this.contextMenuStrip;
 			this.certificatesGrid.Filter = null;
 			this.certificatesGrid.Location = new System.Drawing.Point(5, 5);
 			this.certificatesGrid.MultiSelect = true;
@@ -320,26 +321,26 @@ namespace CryptoClient.Wizard
 				return false;
 			}
 
-			this.FileData_Sign.Certificates = this.certificatesGrid.Certificates;
-			this.FileData_Sign.X509IncludeOption = this.X509IncludeOption;
+			FileData_Sign.Certificates = this.certificatesGrid.Certificates;
+			FileData_Sign.X509IncludeOption = this.X509IncludeOption;
 			// Only forward navigation records the mode. Going back saves the list and chain option
 			// without any validation.
-			this.FileData_Sign.TokenGostMode = isTokenGostModel.Value;
+			FileData_Sign.TokenGostMode = isTokenGostModel.Value;
 			return true;
 		}
 		
 		public override bool CanGoPreviousPage()
 		{
-			this.FileData_Sign.Certificates = this.certificatesGrid.Certificates;
-			this.FileData_Sign.X509IncludeOption = this.X509IncludeOption;
+			FileData_Sign.Certificates = this.certificatesGrid.Certificates;
+			FileData_Sign.X509IncludeOption = this.X509IncludeOption;
 			return true;
 		}
 		
 		
 		private void LoadTasks()
 		{
-			this.certificatesGrid.Certificates = this.FileData_Sign.Certificates;
-			this.X509IncludeOption = this.FileData_Sign.X509IncludeOption;
+			this.certificatesGrid.Certificates = FileData_Sign.Certificates;
+			this.X509IncludeOption = FileData_Sign.X509IncludeOption;
 			EnableButtons();
 		}
 
@@ -444,6 +445,7 @@ namespace CryptoClient.Wizard
 
 		private void button_AddFromTokenGost_Click(object sender, System.EventArgs e)
 		{
+#if TOKEN_GOST // CertificateStoreTokenGost and TokenGost join the build with the token job
 			bool? isTokenGostModel = this.IsTokenGostMode();
 			
 			// Mirrors the store guard. A store list refuses token certificates.
@@ -466,6 +468,7 @@ namespace CryptoClient.Wizard
 				this.certificatesGrid.Sort();
 				EnableButtons();
 			}
+#endif
 		}
 		
 		/// <summary>
@@ -475,7 +478,11 @@ namespace CryptoClient.Wizard
 		private bool? IsTokenGostMode()
 		{
 			foreach (X509Certificate2 certificate in this.certificatesGrid.Certificates)
+#if TOKEN_GOST
 				return certificate is TokenGost.Certificate;
+#else
+				return false;
+#endif
 			
 			return null;
 		}

@@ -190,7 +190,7 @@ namespace CryptoClient.Wizard
 
             // The Base64 wrapper is always added. The Base64 flag only picks the direction of its
             // conversion.
-            outputStream = new Base64BinaryStream(outputStream, FileData_Sign.Base64 ? Base64BinaryStream.ConvertType.ToBase64 : Base64BinaryStream.ConvertType.FromBase64);
+            outputStream = new Base64BinaryStream(outputStream, FileData_Sign.Base64 ? Base64BinaryStream.ConvertType.ToBase64 : Base64BinaryStream.ConvertType.ToBinary);
           }
           catch (Exception ex)
           {
