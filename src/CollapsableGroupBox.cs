@@ -261,7 +261,7 @@ namespace CryptoClient
 			this.m_CheckBox.Location = new System.Drawing.Point(5,0);
 			this.m_CheckBox.CheckedChanged+=new EventHandler(this.m_CheckBox_CheckedChanged);
 			this.m_CheckBox.Font = this.Font;
-			this.m_CheckBox.ForeColor = Color.FromArgb(18133);
+			this.m_CheckBox.ForeColor = Color.FromArgb(0, 70, 213);
 			this.m_CheckBox.Visible = Checkable;
 			this.Controls.Add(this.m_CheckBox);
 			this.m_CheckBox.TabIndex = 0;

@@ -39,7 +39,8 @@ namespace SPS.UI.WinForms.Wizard
         private void InitializeComponent()
         {
             SuspendLayout();
-            Size = new Size(795, 450);
+            // The page area holds the program's pages at their designed size (700 x 410).
+            Size = new Size(910, 570);
             StartPosition = FormStartPosition.CenterScreen;
 
             // Left: logo over the step list.
