@@ -223,7 +223,7 @@ namespace CryptoClient.Wizard
                 Settings s = Settings.Load();
                 s.DefaultSignerLocation["CountryName"] = set.Country;
                 s.DefaultSignerLocation["LocalityName"] = set.Locality;
-                // Three postal lines are saved as PostalAddress_1 to PostalAddress_3, matching the
+                // The six postal lines are saved as PostalAddress_1 to PostalAddress_6, matching the
                 // keys read in LoadSignerLocation.
                 for (int i = 0; i < set.PostalAddress.Length; i++)
                     s.DefaultSignerLocation["PostalAddress_" + (i + 1).ToString()] = set.PostalAddress[i];

@@ -85,7 +85,11 @@ namespace CryptoClient.Tests
     {
       CmsSignedData signed = detached ? new CmsSignedData(new CmsProcessableByteArray(data), cms) : new CmsSignedData(cms);
       if (!detached)
-        Assert.Equal(data, (byte[])signed.SignedContent.GetContent());
+      {
+        MemoryStream content = new MemoryStream();
+        signed.SignedContent.Write(content);
+        Assert.Equal(data, content.ToArray());
+      }
       SignerInformation info = signed.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
       Assert.True(info.Verify(DotNetUtilities.FromX509Certificate(signer)));
       return info;
