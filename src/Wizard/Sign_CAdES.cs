@@ -35,7 +35,13 @@ namespace CryptoClient.Wizard
         /// </summary>
         public override Boolean SkeepMe()
         {
-            // The page is skipped in GOST token mode.
+            // The page is skipped in GOST token mode, and its options from an earlier visit do not apply there.
+            if (FileData_Sign.TokenGostMode)
+            {
+                FileData_Sign.CAdES_ConnectionSettings = null;
+                FileData_Sign.MessageTimestamp_TSA = FileData_Sign.SignatureTimestamp_TSA = null;
+                FileData_Sign.SignerLocation = false;
+            }
             return FileData_Sign.TokenGostMode;
         }
 
@@ -217,7 +223,7 @@ namespace CryptoClient.Wizard
                 Settings s = Settings.Load();
                 s.DefaultSignerLocation["CountryName"] = set.Country;
                 s.DefaultSignerLocation["LocalityName"] = set.Locality;
-                // Three postal lines are saved as PostalAddress_1 to PostalAddress_3, matching the
+                // The six postal lines are saved as PostalAddress_1 to PostalAddress_6, matching the
                 // keys read in LoadSignerLocation.
                 for (int i = 0; i < set.PostalAddress.Length; i++)
                     s.DefaultSignerLocation["PostalAddress_" + (i + 1).ToString()] = set.PostalAddress[i];
