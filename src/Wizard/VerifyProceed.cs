@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Reflection;
 
 using SPS.UI.WinForms.Wizard.Steps;
+using SPS.Crypto;
 using static SPS.Crypto.CMS;
 using CryptoClient.Properties;
 using FilesGrid = CryptoClient.Wizard.FilesGrid;
@@ -46,16 +47,21 @@ namespace CryptoClient.Wizard
       this.Column_Detached.ToolTipText = Resources.Verify_Files_Column_Detached_ToolTipText;
       this.Column_Detached.Width = 25;
       // Inserting at index 0 shifts every other column right, so other code must look columns up
-      // by name or by the column object, not by a fixed index.
-      filesGrid.Columns.Insert(0, Column_Detached);
+      // by name or by the column object, not by a fixed index. LoadTasks runs on every activation:
+      // the column is inserted once, the handlers are detached before they are attached, and the
+      // rows are loaded afresh.
+      if (Column_Detached.DataGridView == null)
+        filesGrid.Columns.Insert(0, Column_Detached);
 
       filesGrid.Column_InputFile.HeaderText = filesGrid.Column_InputFile.ToolTipText = Resources.Sign_File;
       filesGrid.Column_Length.HeaderText = Resources.Base_Files_Column_Length_HeaderText;
       filesGrid.Column_Length.ToolTipText = Resources.Verify_Files_Column_Length_ToolTipText_AttachedDetached; // tooltip - длина файла без учета длины подписи
       this.filesGrid.Column_OutputFile.HeaderText = filesGrid.Column_OutputFile.ToolTipText = Resources.Verify_Files_Column_OutputFile_HeaderText;
+      this.filesGrid.FileAddedEvent -= filesGrid_FileAddedEvent;
       this.filesGrid.FileAddedEvent += new FilesGrid.FileAddedDelegate(filesGrid_FileAddedEvent);
       // Sorting depends on the Column_Detached cell Tag, which filesGrid_FileAddedEvent sets to
       // the task's Detached flag.
+      this.filesGrid.SortCompare -= DataGridViewsRoutines.Column_Detached_SortCompare;
       this.filesGrid.SortCompare += new DataGridViewSortCompareEventHandler(DataGridViewsRoutines.Column_Detached_SortCompare);
 
       // Collapsing row 1 to zero absolute height, together with hiding the group box, removes the
@@ -71,6 +77,7 @@ namespace CryptoClient.Wizard
       this.groupBox_Certificates.ResumeLayout(false);
       this.ResumeLayout(false);
 
+      filesGrid.Rows.Clear();
       // Every task must be committed, and a detached task must name the data file beside its
       // signature; otherwise loading stops with an exception.
       foreach (FileData_Verify task in this.Context.Tasks)
@@ -284,12 +291,16 @@ namespace CryptoClient.Wizard
       this.Column_Detached.SortMode = DataGridViewColumnSortMode.Automatic;
       this.Column_Detached.ToolTipText = Resources.Verify_Files_Column_Detached_ToolTipText;
       this.Column_Detached.Width = 25;
-      dataGridView.Columns.Insert(0, this.Column_Detached);
+      if (this.Column_Detached.DataGridView == null)
+        dataGridView.Columns.Insert(0, this.Column_Detached);
 
-      // Handlers are attached on each LoadTasks call, and Activate calls LoadTasks every time the
-      // page is shown.
+      // Activate calls LoadTasks every time the page is shown, so the handlers are detached before
+      // they are attached and the rows are loaded afresh.
+      dataGridView.CellContentClick -= dataGridView_CellContentClick;
       dataGridView.CellContentClick += new DataGridViewCellEventHandler(dataGridView_CellContentClick);
+      dataGridView.CellPainting -= dataGridView_CellPainting;
       dataGridView.CellPainting += new DataGridViewCellPaintingEventHandler(dataGridView_CellPainting);
+      dataGridView.Rows.Clear();
 
       this.Column_InputFile.HeaderText = this.Column_InputFile.ToolTipText = Resources.Sign_File;
       this.Column_OutputFile.HeaderText = this.Column_OutputFile.ToolTipText = Resources.Text_SourceFile;
@@ -422,10 +433,10 @@ namespace CryptoClient.Wizard
       }
       else if (signatureStatus.Status == CryptoRoutines.Status.OK)
       {
-        // A valid signature whose certificate is missing gives a warning. With a certificate that
-        // failed its check, neither condition holds, so the result stays 2. Children can only turn
-        // the warning into an error.
-        if (signatureStatus.Certificate == null || signatureStatus.CertificateStatus == CryptoRoutines.Status.OK)
+        // A valid signature whose certificate is missing or not checked gives a warning. With a
+        // certificate that failed its check, neither condition holds, so the result stays 2. Children
+        // can only turn the warning into an error.
+        if (signatureStatus.Certificate == null || signatureStatus.CertificateStatus == CryptoRoutines.Status.None)
         {
           // cert == null -> no revocation
           result = 1; // warning

@@ -100,6 +100,7 @@ namespace CryptoClient.Wizard
 			button_CheckAll.Enabled = false;
 
 			dataGridView.SuspendLayout( );
+			dataGridView.Rows.Clear( ); // loaded afresh on every activation (Back from the results page)
 			foreach ( FileData_Verify task in this.Context.Tasks )
 			{
 				// пополняем DataGridView
@@ -571,7 +572,7 @@ namespace CryptoClient.Wizard
 
 		private void ShowInfo( DataGridViewRow Row )
 		{
-			if ( Row == null ) textBox_Info.Text = ""; // clear info
+			if ( Row == null || Row.Tag == null ) textBox_Info.Text = ""; // clear info; a row just added has no Tag yet
 			else
 			{
 				FileData_Verify task = FindTaskForSignatureRow( Row );

@@ -82,6 +82,9 @@ namespace CryptoClient.Wizard
             filesGrid_Attached.CellContentClick += filesGrid_Attached_CellContentClick;
             filesGrid_Attached.FileAddedEvent += filesGrid_Attached_FileAddedEvent;
             filesGrid_Attached.CheckInputFile = CryptoRoutines.IsSignedFile;
+            filesGrid_Attached.CellBeginEdit += filesGrid_CellBeginEdit;
+            filesGrid_Attached.OutputFileChangedEvent += filesGrid_OutputFileChangedEvent;
+            filesGrid_Attached.SelectionChanged += filesGrid_SelectionChanged;
 
             filesGrid_Detached.Column_InputFile.HeaderText = Properties.Resources.Sign_File;
             filesGrid_Detached.Column_InputFile.ToolTipText = filesGrid_Detached.Column_InputFile.HeaderText;
@@ -101,6 +104,9 @@ namespace CryptoClient.Wizard
             // recomputed from the newly chosen file.
             filesGrid_Detached.OutputFileChangedEvent += filesGrid_Detached_FileAddedEvent;
             filesGrid_Detached.CheckInputFile = CryptoRoutines.IsSignedFile;
+            filesGrid_Detached.CellBeginEdit += filesGrid_CellBeginEdit;
+            filesGrid_Detached.OutputFileChangedEvent += filesGrid_OutputFileChangedEvent;
+            filesGrid_Detached.SelectionChanged += filesGrid_SelectionChanged;
 
             filesGrid_Attached.ResumeLayout(true);
             filesGrid_Detached.ResumeLayout(true);
@@ -113,19 +119,8 @@ namespace CryptoClient.Wizard
 			Context.Wizard.PrevButton.Enabled = true;
 			Context.Wizard.NextButton.Enabled = true;
 
-            // The grids are filled before handlers are attached and before sorting. Rows are
-            // sorted by input path in ascending order.
+            // The grids are filled before sorting. Rows are sorted by input path in ascending order.
             LoadTasks();
-
-            filesGrid_Attached.CellBeginEdit += filesGrid_CellBeginEdit;
-            filesGrid_Attached.OutputFileChangedEvent += filesGrid_OutputFileChangedEvent;
-            filesGrid_Attached.FileAddedEvent += filesGrid_Attached_FileAddedEvent;
-            filesGrid_Attached.SelectionChanged += filesGrid_SelectionChanged;
-
-            filesGrid_Detached.CellBeginEdit += filesGrid_CellBeginEdit;
-            filesGrid_Detached.OutputFileChangedEvent += filesGrid_OutputFileChangedEvent;
-            filesGrid_Detached.FileAddedEvent += filesGrid_Detached_FileAddedEvent;
-            filesGrid_Detached.SelectionChanged += filesGrid_SelectionChanged;
 
             filesGrid_Attached.Sort(filesGrid_Attached.Column_InputFile, ListSortDirection.Ascending);
             filesGrid_Detached.Sort(filesGrid_Detached.Column_InputFile, ListSortDirection.Ascending);

@@ -58,6 +58,27 @@ namespace CryptoClient.Tests
     }
 
     /// <summary>
+    /// A self-signed RSA certificate of a time-stamp service: extended key usage id-kp-timeStamping only, critical (RFC 3161).
+    /// </summary>
+    public static Made MakeTimeStamping(string cn)
+    {
+      IAsymmetricCipherKeyPairGenerator generator = GeneratorUtilities.GetKeyPairGenerator("RSA");
+      generator.Init(new KeyGenerationParameters(random, 2048));
+      AsymmetricCipherKeyPair pair = generator.GenerateKeyPair();
+      X509V3CertificateGenerator cg = new X509V3CertificateGenerator();
+      X509Name name = new X509Name("CN=" + cn + ",O=CryptoClient Tests");
+      cg.SetSerialNumber(BigInteger.ProbablePrime(64, random));
+      cg.SetIssuerDN(name);
+      cg.SetSubjectDN(name);
+      cg.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+      cg.SetNotAfter(DateTime.UtcNow.AddYears(1));
+      cg.SetPublicKey(pair.Public);
+      cg.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping));
+      Org.BouncyCastle.X509.X509Certificate bc = cg.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private, random));
+      return new Made { Certificate = new X509Certificate2(bc.GetEncoded()), PrivateKey = pair.Private };
+    }
+
+    /// <summary>
     /// Puts the certificate with its private key into CurrentUser\My; returns the store's copy.
     /// </summary>
     public static X509Certificate2 ImportWithKey(Made made)
