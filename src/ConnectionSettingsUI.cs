@@ -206,9 +206,8 @@ namespace CryptoClient
 					break;
 				}
 			}
-			// Both handlers are called directly, whichever combo was passed. InitializeComponent
-			// wires SelectedIndexChanged only for the Tsp combo, so this is what keeps the proxy
-			// login boxes in step when a type is set from code.
+			// Both handlers are called directly, whichever combo was passed, so the login boxes are
+			// in step even when the selected index does not change.
 			comboBox_Tsp_AuthType_SelectedIndexChanged(null, null);
 			comboBox_Proxy_AuthType_SelectedIndexChanged(null, null);
 		} // SetComboBoxAuthType()
@@ -222,17 +221,17 @@ namespace CryptoClient
 				comboBox_Tsp_AuthType.Text,
 				false
 			);
-			// The login boxes are enabled only for Basic and NTLM, the same types that
+			// The login boxes are enabled only for Basic, Digest and NTLM, the same types that
 			// ConnectionSettingsUI_FormClosing requires a login for.
 			switch (AuthType)
 			{
 				case ConnectionSettings.AuthTypes.None:
 				case ConnectionSettings.AuthTypes.CADES_AUTH_ANONYMOUS:
-				case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 					textBox_Tsp_Username.Enabled = false;
 					textBox_Tsp_Password.Enabled = false;
 					break;
 				case ConnectionSettings.AuthTypes.CADES_AUTH_BASIC:
+				case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 				case ConnectionSettings.AuthTypes.CADES_AUTH_NTLM:
 					textBox_Tsp_Username.Enabled = true;
 					textBox_Tsp_Password.Enabled = true;
@@ -261,11 +260,11 @@ namespace CryptoClient
 			{
 				case ConnectionSettings.AuthTypes.None:
 				case ConnectionSettings.AuthTypes.CADES_AUTH_ANONYMOUS:
-				case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 					textBox_Proxy_Username.Enabled = false;
 					textBox_Proxy_Password.Enabled = false;
 					break;
 				case ConnectionSettings.AuthTypes.CADES_AUTH_BASIC:
+				case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 				case ConnectionSettings.AuthTypes.CADES_AUTH_NTLM:
 					textBox_Proxy_Username.Enabled = true;
 					textBox_Proxy_Password.Enabled = true;
@@ -287,7 +286,7 @@ namespace CryptoClient
 			// Validates only when the dialog was closed through its DialogResult, which gives
 			// CloseReason.None. Cancel and the title bar close do not get here. Under ShowDialog
 			// this runs after button_OK_Click has already copied the fields into
-			// m_ConnectionSettings.
+			// m_ConnectionSettings, which takes the login only from enabled boxes.
 			if (DialogResult == DialogResult.OK && e.CloseReason == CloseReason.None)
 			{
 				// Проверка Tsp - настроек
@@ -296,18 +295,18 @@ namespace CryptoClient
 					comboBox_Tsp_AuthType.Text,
 					false
 				);
-				// Only Basic and NTLM need a login, and both the user name and the password must
+				// Only Basic, Digest and NTLM need a login, and both the user name and the password must
 				// be non-empty. For the other types the boxes are emptied. A new AuthTypes member
 				// must be added here and in the other three switches, or the default case throws.
 				switch (TspAuthType)
 				{
 					case ConnectionSettings.AuthTypes.None:
 					case ConnectionSettings.AuthTypes.CADES_AUTH_ANONYMOUS:
-					case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 						textBox_Tsp_Username.Text = "";
 						textBox_Tsp_Password.Text = "";
 						break;
 					case ConnectionSettings.AuthTypes.CADES_AUTH_BASIC:
+					case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 					case ConnectionSettings.AuthTypes.CADES_AUTH_NTLM:
 						if
 						(
@@ -353,11 +352,11 @@ namespace CryptoClient
 				{
 					case ConnectionSettings.AuthTypes.None:
 					case ConnectionSettings.AuthTypes.CADES_AUTH_ANONYMOUS:
-					case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 						textBox_Proxy_Username.Text = "";
 						textBox_Proxy_Password.Text = "";
 						break;
 					case ConnectionSettings.AuthTypes.CADES_AUTH_BASIC:
+					case ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST:
 					case ConnectionSettings.AuthTypes.CADES_AUTH_NTLM:
 						if
 						(
@@ -417,8 +416,8 @@ namespace CryptoClient
 				comboBox_Tsp_AuthType.Text,
 				false
 			);
-			m_ConnectionSettings.Username = textBox_Tsp_Username.Text;
-			m_ConnectionSettings.Password = textBox_Tsp_Password.Text;
+			m_ConnectionSettings.Username = textBox_Tsp_Username.Enabled ? textBox_Tsp_Username.Text : "";
+			m_ConnectionSettings.Password = textBox_Tsp_Password.Enabled ? textBox_Tsp_Password.Text : "";
 			// An empty proxy URI stores no proxy: the type becomes None and the proxy login is
 			// blanked, whatever the proxy boxes hold.
 			if (!string.IsNullOrEmpty(textBox_Proxy_ProxyUri.Text))
@@ -429,8 +428,8 @@ namespace CryptoClient
 					comboBox_Proxy_AuthType.Text,
 					false
 				);
-				m_ConnectionSettings.ProxyUsername = textBox_Proxy_Username.Text;
-				m_ConnectionSettings.ProxyPassword = textBox_Proxy_Password.Text;
+				m_ConnectionSettings.ProxyUsername = textBox_Proxy_Username.Enabled ? textBox_Proxy_Username.Text : "";
+				m_ConnectionSettings.ProxyPassword = textBox_Proxy_Password.Enabled ? textBox_Proxy_Password.Text : "";
 			}
 			else
 			{
@@ -678,6 +677,7 @@ namespace CryptoClient
 			this.textBox_Proxy_ProxyUri.Name = "textBox_Proxy_ProxyUri";
 			this.textBox_Proxy_ProxyUri.Size = new System.Drawing.Size(475, 20);
 			this.textBox_Proxy_ProxyUri.TabIndex = 1;
+			this.textBox_Proxy_ProxyUri.Validating += new System.ComponentModel.CancelEventHandler(this.textBox_Proxy_ProxyUri_Validating);
 			// 
 			// label_Proxy_ProxyUri
 			// 
@@ -717,6 +717,7 @@ namespace CryptoClient
 			this.comboBox_Proxy_AuthType.Name = "comboBox_Proxy_AuthType";
 			this.comboBox_Proxy_AuthType.Size = new System.Drawing.Size(475, 21);
 			this.comboBox_Proxy_AuthType.TabIndex = 3;
+			this.comboBox_Proxy_AuthType.SelectedIndexChanged += new System.EventHandler(this.comboBox_Proxy_AuthType_SelectedIndexChanged);
 			// 
 			// label_Proxy_Password
 			// 

@@ -39,13 +39,27 @@ namespace CryptoClient
     public License()
     {
       InitializeComponent();
+      timer.Tick += new EventHandler( timer_Tick );
     }
 
     System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer(); 
 
     public void Fill()
     {
-
+      // One row per product of the licence library; a product is licensed while its licence has not expired.
+      bool Valid = false;
+      dataGridView.Rows.Clear();
+      foreach( string Product in SPS.UI.License.License.Products )
+      {
+        DateTime? ValidTo = SPS.UI.License.License.GetValidTo( Product );
+        bool ProductValid = ValidTo.HasValue && ValidTo.Value >= DateTime.Now;
+        Valid |= ProductValid;
+        DataGridViewRow row = dataGridView.Rows[ dataGridView.Rows.Add( new Icon( CryptoClient.Properties.Resources.fj_logo, 16, 16 ).ToBitmap(), Product,
+          ValidTo.HasValue ? ValidTo.Value.ToString( "dd.MM.yyyy" ) : "", ProductValid ? "Действует" : CryptoClient.Properties.Resources.Text_NoLicenseFound,
+          "Ввести серийный номер..." ) ];
+        row.Tag = Product;
+      }
+      DoLicenseChangedEvent( Valid );
     }
 
     private void dataGridView_CellContentClick( object sender, DataGridViewCellEventArgs e )
@@ -73,7 +87,6 @@ namespace CryptoClient
         // EnterSerialNumber and fires during or right after that call.
         timer.Interval = 50;
         timer.Start();
-        timer.Tick += new EventHandler( timer_Tick );
 
 
         SPS.UI.License.License.EnterSerialNumber( Product, c is Form ? ( (Form)c ).Handle : Handle );

@@ -108,7 +108,7 @@ namespace CryptoClient
               cs.ProxyAuthType = (ConnectionSettings.AuthTypes)Enum.Parse(typeof(ConnectionSettings.AuthTypes), tsa.Read("ProxyAuthType", cs.ProxyAuthType.ToString()));
               cs.ProxyUsername = tsa.Read("ProxyUsername", (string)null);
               cs.ProxyPassword = tsa.Read("ProxyPassword", (string)null);
-              TSA[name] = cs;
+              TSA[tsa.Read("Name", name)] = cs;
             }
     }
 
@@ -141,10 +141,12 @@ namespace CryptoClient
         foreach (string name in DefaultSignerLocation.Keys)
           if (DefaultSignerLocation[name] != null)
             sub.Write(name, DefaultSignerLocation[name]);
+      // Numbered keys with the name as a value: key names lose their case (Mono) and cannot hold "\".
       using (RegistryKey sub = key.CreateSubKey("TSA"))
         foreach (KeyValuePair<string, ConnectionSettings> pair in TSA)
-          using (RegistryKey tsa = sub.CreateSubKey(pair.Key))
+          using (RegistryKey tsa = sub.CreateSubKey(sub.SubKeyCount.ToString()))
           {
+            tsa.Write("Name", pair.Key);
             ConnectionSettings cs = pair.Value;
             tsa.Write("Uri", cs.Uri ?? "");
             tsa.Write("CertReq", cs.CertReq);
