@@ -87,7 +87,7 @@ namespace CryptoClient
       tabControl.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
       tabControl.Location = new Point(8, 8);
       tabControl.Name = "tabControl";
-      tabControl.Size = new Size(468, 300);
+      tabControl.Size = new Size(504, 300);
       tabControl.TabIndex = 0;
 
       TabPage page = new TabPage("Мастера") { Name = "tabPage_Greeting" };
@@ -123,7 +123,7 @@ namespace CryptoClient
 
       button_OK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
       button_OK.DialogResult = DialogResult.OK;
-      button_OK.Location = new Point(320, 316);
+      button_OK.Location = new Point(356, 316);
       button_OK.Name = "button_OK";
       button_OK.Size = new Size(75, 23);
       button_OK.TabIndex = 1;
@@ -133,7 +133,7 @@ namespace CryptoClient
       button_Cancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
       button_Cancel.CausesValidation = false;
       button_Cancel.DialogResult = DialogResult.Cancel;
-      button_Cancel.Location = new Point(401, 316);
+      button_Cancel.Location = new Point(437, 316);
       button_Cancel.Name = "button_Cancel";
       button_Cancel.Size = new Size(75, 23);
       button_Cancel.TabIndex = 2;
@@ -143,13 +143,13 @@ namespace CryptoClient
       CancelButton = button_Cancel;
       AutoScaleDimensions = new SizeF(6F, 13F);
       AutoScaleMode = AutoScaleMode.Font;
-      ClientSize = new Size(484, 347);
+      ClientSize = new Size(520, 347);
       Controls.Add(tabControl);
       Controls.Add(button_OK);
       Controls.Add(button_Cancel);
       Icon = Properties.Resources.fj_logo;
       MinimizeBox = false;
-      MinimumSize = new Size(500, 385);
+      MinimumSize = new Size(536, 385);
       Name = "SettingsForm";
       ShowInTaskbar = false;
       StartPosition = FormStartPosition.CenterScreen;

@@ -141,6 +141,30 @@ namespace CryptoClient.Tests
     }
 
     [Fact]
+    public void ConnectionDialogKeepsLoginOnlyForTypesThatNeedIt()
+    {
+      ConnectionSettings basic = new ConnectionSettings("http://127.0.0.1/cades")
+        { AuthType = ConnectionSettings.AuthTypes.CADES_AUTH_BASIC, Username = "user", Password = "secret" };
+      Ui.Run(() =>
+      {
+        Ui.Modal<ConnectionSettingsUI>(() => new ConnectionSettingsUI(false, false, basic).ShowDialog(), dialog =>
+        {
+          ComboBox tsp = Ui.Find<ComboBox>(dialog, "comboBox_Tsp_AuthType"), proxy = Ui.Find<ComboBox>(dialog, "comboBox_Proxy_AuthType");
+          tsp.SelectedItem = EnumRoutines.GetVariantDescription(ConnectionSettings.AuthTypes.CADES_AUTH_DIGEST);
+          Assert.True(Ui.Find<TextBox>(dialog, "textBox_Tsp_Username").Enabled);
+          proxy.SelectedItem = EnumRoutines.GetVariantDescription(ConnectionSettings.AuthTypes.CADES_AUTH_NTLM);
+          Assert.True(Ui.Find<TextBox>(dialog, "textBox_Proxy_Password").Enabled);
+
+          tsp.SelectedItem = EnumRoutines.GetVariantDescription(ConnectionSettings.AuthTypes.CADES_AUTH_NEGOTIATE);
+          Ui.Click(Ui.Find<Button>(dialog, "button_OK"));
+          Assert.Equal(ConnectionSettings.AuthTypes.CADES_AUTH_NEGOTIATE, dialog.ConnectionSettings.AuthType);
+          Assert.Equal("", dialog.ConnectionSettings.Username);
+          Assert.Equal("", dialog.ConnectionSettings.Password);
+        });
+      });
+    }
+
+    [Fact]
     public void CancelKeepsTheOldValues()
     {
       X509Certificate2 recipient = TestCertificates.Make("Settings Recipient").Certificate;
