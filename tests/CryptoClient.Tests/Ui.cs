@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
+// The tests share the settings singleton, the user's registry and certificate store: they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CryptoClient.Tests
 {
   /// <summary>
