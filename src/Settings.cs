@@ -165,7 +165,15 @@ namespace CryptoClient
       using (RegistryKey sub = key.OpenSubKey(name))
         if (sub != null)
           for (int i = 0; sub.GetValue(i.ToString()) != null; i++)
-            certificates.Add(new X509Certificate2(sub.Read(i.ToString(), (byte[])null)));
+          {
+            // The store's copy of a saved certificate carries its private key.
+            X509Certificate2 certificate = new X509Certificate2(sub.Read(i.ToString(), (byte[])null));
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            X509Certificate2Collection found = store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false);
+            store.Close();
+            certificates.Add(found.Count > 0 ? found[0] : certificate);
+          }
     }
 
     static void WriteCertificates(RegistryKey key, string name, X509Certificate2Collection certificates)

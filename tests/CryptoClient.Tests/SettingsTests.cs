@@ -104,7 +104,9 @@ namespace CryptoClient.Tests
     [Fact]
     public void ValuesSetInTheDialogAreSavedAndReadBackByAFreshLoad()
     {
-      X509Certificate2 signer = TestCertificates.Make("Settings Signer").Certificate;
+      X509Certificate2 signer = TestCertificates.ImportWithKey(TestCertificates.Make("Settings Signer"));
+      try
+      {
       Restoring(s =>
       {
         bool greeting = !s.ShowGreetingSign;
@@ -131,13 +133,21 @@ namespace CryptoClient.Tests
 
         Settings fresh = FreshLoad();
         Assert.Equal(greeting, fresh.ShowGreetingSign);
-        Assert.Equal(signer.Thumbprint, ((X509Certificate2)Assert.Single(fresh.DefaultCertificatesSign)).Thumbprint);
+        // Read back as the store's copy, with its private key, so it can sign.
+        X509Certificate2 read = (X509Certificate2)Assert.Single(fresh.DefaultCertificatesSign);
+        Assert.Equal(signer.Thumbprint, read.Thumbprint);
+        Assert.True(read.HasPrivateKey);
         Assert.Equal(Settings.AutoUpdateMode.EveryWeek, fresh.AutoUpdate);
         ConnectionSettings tsa = fresh.TSA["Служба Штампов"];
         Assert.Equal("http://127.0.0.1:8318/tsp", tsa.Uri);
         Assert.False(tsa.CertReq);
         Assert.True(tsa.UseNonce);
       });
+      }
+      finally
+      {
+        TestCertificates.Remove(StoreName.My, signer);
+      }
     }
 
     [Fact]
