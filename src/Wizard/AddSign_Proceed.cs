@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.IO;
 using System.Drawing;
+using SPS.Crypto;
 
 namespace CryptoClient.Wizard
 {
@@ -31,7 +32,9 @@ namespace CryptoClient.Wizard
             this.Column_Detached.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Automatic;
             this.Column_Detached.ToolTipText = global::CryptoClient.Properties.Resources.Verify_Files_Column_Detached_ToolTipText;
             this.Column_Detached.Width = 25;
-            this.filesGrid.Columns.Insert(0, this.Column_Detached);
+            // LoadTasks runs on every activation (Back, then Next): the column is inserted once.
+            if (this.Column_Detached.DataGridView == null)
+                this.filesGrid.Columns.Insert(0, this.Column_Detached);
 
             this.filesGrid.Column_InputFile.HeaderText = global::CryptoClient.Properties.Resources.Sign_File;
             this.filesGrid.Column_InputFile.ToolTipText = global::CryptoClient.Properties.Resources.Sign_File;
@@ -251,19 +254,24 @@ namespace CryptoClient.Wizard
                 {
                     SignedData.Close();
 
-                    // On abort or error the partial output is removed, but only when it is a
-                    // separate file; in the in-place case the temp file from GetTempFileName is
-                    // left where it is and the input is never touched.
+                    // On abort or error the partial output (in the in-place case the temp file) is
+                    // removed and the input is never touched; an input that cannot be replaced
+                    // makes the task an error.
                     if (task.Result.State == ProceedState.Abort || task.Result.State == ProceedState.Error)
                     {
-                        if (task.InputFile != task.OutputFile)
-                            try { File.Delete(task.OutputFile); }
-                            catch { }
+                        try { File.Delete(OutputFile); }
+                        catch { }
                     }
                     else if (task.InputFile == task.OutputFile)
                     {
-                        File.Delete(task.InputFile);
-                        File.Move(OutputFile, task.InputFile);
+                        try { File.Copy(OutputFile, task.InputFile, true); }
+                        catch (Exception Exception)
+                        {
+                            task.Result.State = ProceedState.Error;
+                            task.Result.Message = string.Format(Properties.Resources.Sign_Proceed_OutputFileError, task.OutputFile, Exception.Message);
+                        }
+                        try { File.Delete(OutputFile); }
+                        catch { }
                     }
                 }
 
