@@ -140,9 +140,10 @@ namespace CryptoClient.Wizard
 			Column_Detached.ToolTipText = Resources.Verify_Files_Column_Detached_ToolTipText;
 			Column_Detached.Width = 25;
 
-			// The detached marker is inserted as the first column; its cells are filled by
-			// filesGrid_FileAddedEvent as each row is added.
-			filesGrid.Columns.Insert(0, this.Column_Detached);
+			// The detached marker is inserted as the first column (once: Back and Next show the page
+			// again); its cells are filled by filesGrid_FileAddedEvent as each row is added.
+			if (Column_Detached.DataGridView == null)
+				filesGrid.Columns.Insert(0, this.Column_Detached);
 
 			filesGrid.Column_InputFile.HeaderText = Resources.Sign_File;
 			filesGrid.Column_InputFile.ToolTipText = Resources.Sign_File;
@@ -151,10 +152,12 @@ namespace CryptoClient.Wizard
 			filesGrid.Column_OutputFile.HeaderText = Resources.Text_ResultFile;
 			filesGrid.Column_OutputFile.ToolTipText = Resources.Text_ResultFile;
 
-			// Subscribed before the rows are added below, so every added row gets its detached
+			// Subscribed (once) before the rows are added below, so every added row gets its detached
 			// icon and tag.
+			filesGrid.FileAddedEvent -= filesGrid_FileAddedEvent;
 			filesGrid.FileAddedEvent += new FilesGrid.FileAddedDelegate(filesGrid_FileAddedEvent);
 			// Sorting on the image column compares the boolean held in each cell's Tag.
+			filesGrid.SortCompare -= DataGridViewsRoutines.Column_Detached_SortCompare;
 			filesGrid.SortCompare += new DataGridViewSortCompareEventHandler(DataGridViewsRoutines.Column_Detached_SortCompare);
 
 			groupBox_Certificates.Visible = false;
@@ -172,6 +175,7 @@ namespace CryptoClient.Wizard
 
 			this.ResumeLayout(false);
 
+			filesGrid.Rows.Clear();
 			foreach (FileData_DeleteSign task in Context.Tasks)
 			{
 				filesGrid.AddFile(task.ID, task.InputFile, task.InputFileSize, new FilesGrid.CellText(false, task.OutputFile));

@@ -51,9 +51,10 @@ namespace CryptoClient.Wizard
             this.Column_Detached.SortMode = DataGridViewColumnSortMode.Automatic;
             this.Column_Detached.ToolTipText = Properties.Resources.Verify_Files_Column_Detached_ToolTipText;
             this.Column_Detached.Width = 25;
-            // Inserted at index 0, so it becomes the first grid column; cells are looked up by the
-            // name "Column_Detached".
-            filesGrid.Columns.Insert(0, this.Column_Detached);
+            // Inserted at index 0 (once: Back and Next show the page again), so it becomes the first
+            // grid column; cells are looked up by the name "Column_Detached".
+            if (this.Column_Detached.DataGridView == null)
+                filesGrid.Columns.Insert(0, this.Column_Detached);
 
             filesGrid.Column_InputFile.HeaderText = Properties.Resources.Sign_File;
             filesGrid.Column_InputFile.ToolTipText = Properties.Resources.Sign_File;
@@ -62,10 +63,12 @@ namespace CryptoClient.Wizard
             filesGrid.Column_OutputFile.HeaderText = Properties.Resources.Text_ResultFile;
             filesGrid.Column_OutputFile.ToolTipText = Properties.Resources.Text_ResultFile;
 
+            filesGrid.FileAddedEvent -= filesGrid_FileAddedEvent;
             filesGrid.FileAddedEvent += new FilesGrid.FileAddedDelegate(filesGrid_FileAddedEvent);
 
             // The sort comparer orders this column by the bool stored in each cell's Tag, which
             // filesGrid_FileAddedEvent sets.
+            filesGrid.SortCompare -= DataGridViewsRoutines.Column_Detached_SortCompare;
             filesGrid.SortCompare += new DataGridViewSortCompareEventHandler(DataGridViewsRoutines.Column_Detached_SortCompare);
 
             this.tableLayoutPanel.RowStyles[1].SizeType = SizeType.Absolute;
@@ -210,7 +213,7 @@ namespace CryptoClient.Wizard
         }
 
         /// <summary>
-        /// Runs on the worker thread. Only tasks whose state is Cancel are processed, and each is
+        /// Runs on the worker thread. Only tasks the analysis left OK are processed, and each is
         /// reset to None first. Each step runs only while the state is still None, so the first
         /// failure skips the rest of that task's steps but still reaches the close step.
         /// </summary>
@@ -228,7 +231,7 @@ namespace CryptoClient.Wizard
 
                 DateTime StartTime = DateTime.Now;
 
-                if (task.Result.State == ProceedState.Cancel)
+                if (task.Result.State == ProceedState.OK)
                 {
                     task.Result.State = ProceedState.None;
 

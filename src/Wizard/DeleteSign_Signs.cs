@@ -128,6 +128,7 @@ namespace CryptoClient.Wizard
             button_CheckAll.Enabled = false;
 
             dataGridView.SuspendLayout();
+            dataGridView.Rows.Clear(); // loaded afresh on every activation (Back from the proceed page)
 
             foreach (FileData_DeleteSign task in Context.Tasks)
             {
@@ -632,7 +633,7 @@ namespace CryptoClient.Wizard
 
         private void ShowInfo(DataGridViewRow Row)
         {
-            if (Row == null)
+            if (Row == null || Row.Tag == null) // a row just added has no Tag yet
             {
                 textBox_Info.Text = "";
                 return;
@@ -1011,7 +1012,6 @@ namespace CryptoClient.Wizard
             this.dataGridView.TabIndex = 0;
             this.dataGridView.SelectionChanged += new System.EventHandler(this.dataGridView_SelectionChanged);
             this.dataGridView.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView_CellContentClick);
-            this.dataGridView.CellContentDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView_CellContentClick);
             // 
             // Column_Detached
             // 
