@@ -5,6 +5,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using Net.Pkcs11Interop.Common;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Asn1.Ess;
@@ -46,7 +47,12 @@ namespace CryptoClient
     public static void Sign(HashDataStream Input, Stream Output, bool Detached, X509Certificate2Collection Certificates, X509IncludeOption IncludeOption,
       List<ConnectionSettings> MessageTSA, List<ConnectionSettings> SignatureTSA, ConnectionSettings CAdES, ProgressNotifier Progress, bool TokenGostMode, EnterPinDelegate EnterPin)
     {
-      Sign(Input, Output, Detached, Certificates, IncludeOption, MessageTSA, SignatureTSA, CAdES, Progress, SignHashWithStoreKey);
+      // Токен ГОСТ: поток данных создан без сертификатов, хэш данных считается здесь; подпись - ключом токена.
+      if (TokenGostMode)
+        Sign(new HashDataStream(Input, Certificates), Output, Detached, Certificates, IncludeOption, MessageTSA, SignatureTSA, CAdES, Progress,
+          (Certificate, DigestOid, Hash) => SignHashWithToken((TokenGost.Certificate)Certificate, Hash, EnterPin));
+      else
+        Sign(Input, Output, Detached, Certificates, IncludeOption, MessageTSA, SignatureTSA, CAdES, Progress, SignHashWithStoreKey);
     }
 
     internal static void Sign(HashDataStream Input, Stream Output, bool Detached, X509Certificate2Collection Certificates, X509IncludeOption IncludeOption,
@@ -216,6 +222,23 @@ namespace CryptoClient
       signer.Init(true, DotNetUtilities.GetRsaKeyPair(rsa).Private);
       signer.BlockUpdate(Hash, 0, Hash.Length);
       return signer.GenerateSignature();
+    }
+
+    /// <summary>
+    /// Подпись хэша закрытым ключом сертификата на токене ГОСТ (TokenGost.Sign, CKM_GOSTR3410). PIN-код запрашивается
+    /// у EnterPin, после неверного - повторно (Repeat = true); отказ от ввода - OperationCanceledException.
+    /// </summary>
+    static byte[] SignHashWithToken(TokenGost.Certificate Certificate, byte[] Hash, EnterPinDelegate EnterPin)
+    {
+      for (bool repeat = false; ; repeat = true)
+        try
+        {
+          return TokenGost.Sign(Certificate, Hash, EnterPin(Certificate.TokenSerial, repeat));
+        }
+        catch (Pkcs11Exception e) when (e.RV == CKR.CKR_PIN_INCORRECT)
+        {
+          Settings.Trace("[CryptoRoutines] > [SignHashWithToken] - " + Certificate.TokenSerial + " - " + e.Message);
+        }
     }
 
     /// <summary>

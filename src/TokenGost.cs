@@ -9,6 +9,8 @@ namespace CryptoClient
 {
     public class TokenGost
     {
+        static readonly Pkcs11InteropFactories Factories = new Pkcs11InteropFactories();
+
         /// <summary>
         /// Keeps enough to locate the key again: the library file name, the slot ID and the CKA_ID
         /// shared by the certificate and its key.
@@ -21,34 +23,27 @@ namespace CryptoClient
             public string IdString { get; private set; }
             public string TokenSerial { get; private set; }
 
-            public Certificate(string dll, ulong slotId, byte[] id, byte[] rawData) : base(rawData)
+            public Certificate(string dll, ulong slotId, string tokenSerial, byte[] id, byte[] rawData) : base(rawData)
             {
                 Dll = dll;
                 SlotId = slotId;
                 Id = id;
                 try
                 {
-                    // UTF8.GetString does not throw on invalid bytes and substitutes replacement
-                    // characters instead, so the hex fallback below is reached only if GetString
-                    // throws, for example when id is null.
-                    IdString = System.Text.Encoding.UTF8.GetString(id);
+                    // A strict decoder throws on bytes that are not UTF-8; an ID with control
+                    // characters is binary too, so both are shown in hex.
+                    IdString = new UTF8Encoding(false, true).GetString(id);
+                    foreach (char c in IdString)
+                        if (char.IsControl(c)) throw new DecoderFallbackException();
                 }
                 catch
                 {
                     IdString = BitConverter.ToString(id).Replace("-", "");
                 }
 
-                // Opens a second library instance while the caller's instance in GetCertificates
-                // is still open; each certificate built here loads the library again only to read
-                // the token serial.
-                using (Pkcs11 pkcs11 = new Pkcs11(Dll, false))
-                {
-                    // получаем нужный слот
-                    var slot = GetSlot(pkcs11, slotId);
-
-                    // получаем информацию о токене
-                    TokenSerial = slot.GetTokenInfo().SerialNumber;
-                }
+                // The serial is read by the caller from the slot it lists, through its own library
+                // instance: a second instance would finalize the library for the first on Dispose.
+                TokenSerial = tokenSerial;
             }
 
             public override string ToString()
@@ -65,10 +60,17 @@ namespace CryptoClient
         public static List<Certificate> GetCertificates()
         {
             List<Certificate> certificates = new List<Certificate>();
-            // Certificates from both libraries are merged, first jcPKCS11 and then rtPKCS11ECP; if
-            // either library fails to load, the whole call throws and no list is returned.
-            certificates.AddRange(GetCertificates("jcPKCS11.dll"));
-            certificates.AddRange(GetCertificates("rtPKCS11ECP.dll"));
+            // Certificates from both libraries are merged, first jcPKCS11 and then rtPKCS11ECP; a
+            // library that is not installed lists nothing.
+            foreach (string dll in new string[] { "jcPKCS11.dll", "rtPKCS11ECP.dll" })
+                try
+                {
+                    certificates.AddRange(GetCertificates(dll));
+                }
+                catch (UnmanagedException ex)
+                {
+                    Settings.Trace("[TokenGost] > [GetCertificates] - " + dll + " - " + ex.Message);
+                }
             return certificates;
         }
 
@@ -81,17 +83,22 @@ namespace CryptoClient
             List<Certificate> certificates = new List<Certificate>();
 
             // инициализация
-            using (Pkcs11 pkcs11 = new Pkcs11(dll, false))
+            using (IPkcs11Library pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, dll, AppType.SingleThreaded))
             {
                 // получение списка всех подключенных токенов (слотов)
-                List<Slot> slots = pkcs11.GetSlotList(true);
+                List<ISlot> slots = pkcs11.GetSlotList(SlotsType.WithTokenPresent);
                 Dictionary<byte[], byte[]> items;
-                foreach (Slot slot in slots)
+                foreach (ISlot slot in slots)
                 {
+                    // A blank (not initialized) token holds no objects and refuses sessions.
+                    ITokenInfo tokenInfo = slot.GetTokenInfo();
+                    if (!tokenInfo.TokenFlags.TokenInitialized)
+                        continue;
+
                     // получаем сертификаты на слоте
                     items = GetSlotCertificates(pkcs11, slot.SlotId, null);
                     foreach (var item in items)
-                        certificates.Add(new Certificate(dll, slot.SlotId, item.Key, item.Value));
+                        certificates.Add(new Certificate(dll, slot.SlotId, tokenInfo.SerialNumber, item.Key, item.Value));
                 }
             }
 
@@ -103,7 +110,7 @@ namespace CryptoClient
         /// Returns CKA_ID mapped to the certificate's DER bytes. The session is opened read-only,
         /// since objects are only read here.
         /// </summary>
-        public static Dictionary<byte[], byte[]> GetSlotCertificates(Pkcs11 pkcs11, ulong slotId, string pin = null)
+        public static Dictionary<byte[], byte[]> GetSlotCertificates(IPkcs11Library pkcs11, ulong slotId, string pin = null)
         {
             var items = new Dictionary<byte[], byte[]>();
 
@@ -115,7 +122,7 @@ namespace CryptoClient
             // Первый параметр функции bIsSessionReadWrite
             //  true - может быть создан, изменён и уничтожен любой объект
             //  false - могут быть созданы сессионные объекты, но не token объекты
-            using (var session = slot.OpenSession(false))
+            using (var session = slot.OpenSession(SessionType.ReadOnly))
             {
                 List<CKA> getValueIdOfAttributes = new List<CKA>();
                 getValueIdOfAttributes.Add(CKA.CKA_ID);
@@ -123,28 +130,28 @@ namespace CryptoClient
                 List<CKA> getValueOfAttributes = new List<CKA>();
                 getValueOfAttributes.Add(CKA.CKA_VALUE);
 
-                var searchAttributes = new List<ObjectAttribute>();
-                List<ObjectHandle> foundObjects = null;
+                var searchAttributes = new List<IObjectAttribute>();
+                List<IObjectHandle> foundObjects = null;
 
                 // Without a PIN only public key objects are searched, so a certificate is listed
                 // only if a public key with the same CKA_ID sits on the token; with a PIN the
                 // private keys are matched instead.
                 if (string.IsNullOrEmpty(pin))
                 {
-                    searchAttributes.Add(new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_PUBLIC_KEY));
+                    searchAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_PUBLIC_KEY));
                 }
                 else
                 {
                     // Login must come before the private key search, because private objects stay
                     // hidden in a session that is not logged in.
                     session.Login(CKU.CKU_USER, pin);
-                    searchAttributes.Add(new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY)); 
+                    searchAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY)); 
                 }
 
-                searchAttributes.Add(new ObjectAttribute(CKA.CKA_TOKEN, true));
+                searchAttributes.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_TOKEN, true));
                 foundObjects = session.FindAllObjects(searchAttributes);
 
-                foreach (ObjectHandle objectHandle in foundObjects)
+                foreach (IObjectHandle objectHandle in foundObjects)
                 {
                     var attributes1 = session.GetAttributeValue(objectHandle, getValueIdOfAttributes);
                     if (attributes1.Count != 1)
@@ -152,13 +159,13 @@ namespace CryptoClient
 
                     var id = attributes1[0].GetValueAsByteArray();
 
-                    var searchAttributes2 = new List<ObjectAttribute>();
-                    searchAttributes2.Add(new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE));
-                    searchAttributes2.Add(new ObjectAttribute(CKA.CKA_TOKEN, true));
-                    searchAttributes2.Add(new ObjectAttribute(CKA.CKA_ID, id));
+                    var searchAttributes2 = new List<IObjectAttribute>();
+                    searchAttributes2.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE));
+                    searchAttributes2.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_TOKEN, true));
+                    searchAttributes2.Add(Factories.ObjectAttributeFactory.Create(CKA.CKA_ID, id));
 
                     var foundObjects2 = session.FindAllObjects(searchAttributes2);
-                    foreach (ObjectHandle objectHandle2 in foundObjects2)
+                    foreach (IObjectHandle objectHandle2 in foundObjects2)
                     {
                         var attributes2 = session.GetAttributeValue(objectHandle2, getValueOfAttributes);
                         if (attributes2.Count != 1)
@@ -186,22 +193,22 @@ namespace CryptoClient
         {
             byte[] signature = null;
 
-            using (var pkcs11 = new Net.Pkcs11Interop.HighLevelAPI.Pkcs11(certificate.Dll, false))
+            using (var pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, certificate.Dll, AppType.SingleThreaded))
             {
                 // получаем нужный слот
                 var slot = GetSlot(pkcs11, certificate.SlotId);
 
                 // открываем сессию только на чтение
-                using (var session = slot.OpenSession(false))
+                using (var session = slot.OpenSession(SessionType.ReadOnly))
                 {
                     // вход в сессию под пользователем
                     session.Login(Net.Pkcs11Interop.Common.CKU.CKU_USER, pin);
 
                     // поиск закрытого ключа
-                    var searchAttributes = new List<Net.Pkcs11Interop.HighLevelAPI.ObjectAttribute>();
-                    searchAttributes.Add(new Net.Pkcs11Interop.HighLevelAPI.ObjectAttribute(Net.Pkcs11Interop.Common.CKA.CKA_CLASS, Net.Pkcs11Interop.Common.CKO.CKO_PRIVATE_KEY));
-                    searchAttributes.Add(new Net.Pkcs11Interop.HighLevelAPI.ObjectAttribute(Net.Pkcs11Interop.Common.CKA.CKA_TOKEN, true));
-                    searchAttributes.Add(new Net.Pkcs11Interop.HighLevelAPI.ObjectAttribute(Net.Pkcs11Interop.Common.CKA.CKA_ID, certificate.Id));
+                    var searchAttributes = new List<Net.Pkcs11Interop.HighLevelAPI.IObjectAttribute>();
+                    searchAttributes.Add(Factories.ObjectAttributeFactory.Create(Net.Pkcs11Interop.Common.CKA.CKA_CLASS, Net.Pkcs11Interop.Common.CKO.CKO_PRIVATE_KEY));
+                    searchAttributes.Add(Factories.ObjectAttributeFactory.Create(Net.Pkcs11Interop.Common.CKA.CKA_TOKEN, true));
+                    searchAttributes.Add(Factories.ObjectAttributeFactory.Create(Net.Pkcs11Interop.Common.CKA.CKA_ID, certificate.Id));
                     var foundObjects = session.FindAllObjects(searchAttributes);
 
                     // проверка, что требуемый закрытый ключ нашелся
@@ -212,7 +219,7 @@ namespace CryptoClient
                     var privateKey = foundObjects[0];
 
                     // инициализация механизма подписи
-                    var mechanism = new Net.Pkcs11Interop.HighLevelAPI.Mechanism(Net.Pkcs11Interop.Common.CKM.CKM_GOSTR3410);
+                    var mechanism = Factories.MechanismFactory.Create(Net.Pkcs11Interop.Common.CKM.CKM_GOSTR3410);
 
                     // подпись
                     signature = session.Sign(mechanism, privateKey, hash);
@@ -229,12 +236,12 @@ namespace CryptoClient
         /// Only slots with a token present are searched, so a slot whose token was removed after
         /// listing gives "slot not found".
         /// </summary>
-        public static Net.Pkcs11Interop.HighLevelAPI.Slot GetSlot(Net.Pkcs11Interop.HighLevelAPI.Pkcs11 pkcs11, ulong slotId)
+        public static Net.Pkcs11Interop.HighLevelAPI.ISlot GetSlot(Net.Pkcs11Interop.HighLevelAPI.IPkcs11Library pkcs11, ulong slotId)
         {
             if (pkcs11 == null) throw new ArgumentNullException("pkcs11");
 
              // получение списка всех подключенных токенов (слотов)
-            var slots = pkcs11.GetSlotList(true);
+            var slots = pkcs11.GetSlotList(SlotsType.WithTokenPresent);
 
             // поиск нужного слота
             foreach (var slot in slots)
@@ -245,7 +252,7 @@ namespace CryptoClient
 
         public static string GetTokenSerial(Certificate certificate)
         {
-            using (var pkcs11 = new Net.Pkcs11Interop.HighLevelAPI.Pkcs11(certificate.Dll, false))
+            using (var pkcs11 = Factories.Pkcs11LibraryFactory.LoadPkcs11Library(Factories, certificate.Dll, AppType.SingleThreaded))
             {
                 // получаем нужный слот
                 var slot = GetSlot(pkcs11, certificate.SlotId);

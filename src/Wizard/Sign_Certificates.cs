@@ -445,7 +445,6 @@ namespace CryptoClient.Wizard
 
 		private void button_AddFromTokenGost_Click(object sender, System.EventArgs e)
 		{
-#if TOKEN_GOST // CertificateStoreTokenGost and TokenGost join the build with the token job
 			bool? isTokenGostModel = this.IsTokenGostMode();
 			
 			// Mirrors the store guard. A store list refuses token certificates.
@@ -468,7 +467,6 @@ namespace CryptoClient.Wizard
 				this.certificatesGrid.Sort();
 				EnableButtons();
 			}
-#endif
 		}
 		
 		/// <summary>
@@ -478,11 +476,7 @@ namespace CryptoClient.Wizard
 		private bool? IsTokenGostMode()
 		{
 			foreach (X509Certificate2 certificate in this.certificatesGrid.Certificates)
-#if TOKEN_GOST
 				return certificate is TokenGost.Certificate;
-#else
-				return false;
-#endif
 			
 			return null;
 		}

@@ -281,14 +281,18 @@ namespace CryptoClient.Wizard
     /// </summary>
     private string InvokeEnterPin(string serial, bool repeat)
     {
-      return (string)Invoke((CryptoRoutines.EnterPinDelegate)delegate(string s, bool r)
+      // Mono's Invoke wraps what the delegate throws, so the cancel is thrown here, out of Invoke.
+      string pin = (string)Invoke((CryptoRoutines.EnterPinDelegate)delegate(string s, bool r)
       {
         EnterPin enterPin = new EnterPin(s, r);
         if (enterPin.ShowDialog(this) == DialogResult.OK)
           return enterPin.Pin;
         else
-          throw new OperationCanceledException();
+          return null;
       }, serial, repeat);
+      if (pin == null)
+        throw new OperationCanceledException();
+      return pin;
     }
 
   }

@@ -33,6 +33,7 @@ namespace CryptoClient.Tests
     }
   }
 
+  [Collection("Sign wizard")]
   public class SignTests : IClassFixture<StoreSigner>
   {
     readonly X509Certificate2 signer;
