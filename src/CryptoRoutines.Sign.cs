@@ -159,10 +159,11 @@ namespace CryptoClient
     /// <summary>
     /// SignerInfo на каждый сертификат: подписываемые атрибуты (тип содержимого, время подписи, хэш данных, сертификат
     /// подписчика, штамп времени сообщения) проходят через CMS.SignedAttibutesPreprocess и подписываются SignHash;
-    /// штампы на значение подписи - неподписываемые атрибуты.
+    /// штампы на значение подписи - неподписываемые атрибуты. Content задан - заверяющие подписи (RFC 5652, 11.4): Input -
+    /// значение заверяемой подписи, типа содержимого нет, штамп времени сообщения - на данные Content.
     /// </summary>
     static Asn1Set MakeSignerInfos(HashDataStream Input, X509Certificate2Collection Certificates, List<ConnectionSettings> MessageTSA,
-      List<ConnectionSettings> SignatureTSA, ConnectionSettings CAdES, SignHashDelegate SignHash)
+      List<ConnectionSettings> SignatureTSA, ConnectionSettings CAdES, SignHashDelegate SignHash, HashDataStream Content = null)
     {
       Asn1EncodableVector signerInfos = new Asn1EncodableVector();
       Attribute messageTimeStamp = null;
@@ -173,13 +174,14 @@ namespace CryptoClient
         if (digest == null)
           throw new InvalidOperationException("Хэш подписываемых данных не вычислен.");
         if (MessageTSA != null && messageTimeStamp == null)
-          messageTimeStamp = new Attribute(PkcsObjectIdentifiers.IdAAEtsContentTimestamp, new DerSet(GetTimeStamp(MessageTSA, digestOid, digest)));
+          messageTimeStamp = new Attribute(PkcsObjectIdentifiers.IdAAEtsContentTimestamp, new DerSet(GetTimeStamp(MessageTSA, digestOid, Content == null ? digest : Content.GetHash(digestOid))));
 
         Asn1EncodableVector attributes = new Asn1EncodableVector(
-          new Attribute(CmsAttributes.ContentType, new DerSet(CmsObjectIdentifiers.Data)),
           new Attribute(CmsAttributes.SigningTime, new DerSet(new Time(DateTime.UtcNow))),
           new Attribute(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(digest))),
           new Attribute(PkcsObjectIdentifiers.IdAASigningCertificateV2, new DerSet(new SigningCertificateV2(new EssCertIDv2(DigestUtilities.CalculateDigest("SHA-256", certificate.RawData))))));
+        if (Content == null)
+          attributes.Add(new Attribute(CmsAttributes.ContentType, new DerSet(CmsObjectIdentifiers.Data)));
         if (messageTimeStamp != null)
           attributes.Add(messageTimeStamp);
         byte[] signedAttributes = new DerSet(attributes).GetEncoded(Asn1Encodable.Der);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
+using SPS.Crypto;
 
 namespace CryptoClient.Wizard
 {
@@ -40,8 +41,11 @@ namespace CryptoClient.Wizard
             Column_Detached.Width = 25;
 
             // Inserted at index 0 before any AddFile call, so the FileAddedEvent handler can fill
-            // this cell on every new row.
-            filesGrid.Columns.Insert(0, Column_Detached);
+            // this cell on every new row. LoadTasks runs on every activation (Back to the files
+            // page and Next again): the column is inserted once, the handlers are detached before
+            // they are attached, and the rows are loaded afresh.
+            if (Column_Detached.DataGridView == null)
+                filesGrid.Columns.Insert(0, Column_Detached);
 
             filesGrid.Column_InputFile.HeaderText = CryptoClient.Properties.Resources.Sign_File;
             filesGrid.Column_InputFile.ToolTipText = CryptoClient.Properties.Resources.Sign_File;
@@ -49,9 +53,11 @@ namespace CryptoClient.Wizard
             filesGrid.Column_Length.ToolTipText = CryptoClient.Properties.Resources.Verify_Files_Column_Length_ToolTipText_Attached;
             filesGrid.Column_OutputFile.HeaderText = CryptoClient.Properties.Resources.Text_ResultFile;
             filesGrid.Column_OutputFile.ToolTipText = CryptoClient.Properties.Resources.Text_ResultFile;
+            filesGrid.FileAddedEvent -= filesGrid_FileAddedEvent;
             filesGrid.FileAddedEvent += new FilesGrid.FileAddedDelegate(filesGrid_FileAddedEvent);
             // Sorting goes through Column_Detached_SortCompare, which can use the boolean Tag
             // stored on each cell.
+            filesGrid.SortCompare -= DataGridViewsRoutines.Column_Detached_SortCompare;
             filesGrid.SortCompare += new DataGridViewSortCompareEventHandler(DataGridViewsRoutines.Column_Detached_SortCompare);
 
             // The certificates panel is hidden and its table row set to zero absolute height, so
@@ -68,6 +74,7 @@ namespace CryptoClient.Wizard
 
 
             // Each AddFile raises FileAddedEvent, which sets the detached cell of the new row.
+            filesGrid.Rows.Clear();
             foreach (FileData_CoSign Task in Context.Tasks)
             {
                 filesGrid.AddFile(Task.ID, Task.InputFile, Task.InputFileSize, new FilesGrid.CellText(false, Task.OutputFile));

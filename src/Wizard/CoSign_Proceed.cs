@@ -37,8 +37,11 @@ namespace CryptoClient.Wizard {
 			Column_Detached.ToolTipText = Properties.Resources.Verify_Files_Column_Detached_ToolTipText;
 			Column_Detached.Width = 25;
 			// The extra column goes first, before the grid rows are added, because
-			// filesGrid_FileAddedEvent fills its cells by name.
-			filesGrid.Columns.Insert(0, Column_Detached);
+			// filesGrid_FileAddedEvent fills its cells by name. LoadTasks runs on every activation
+			// (Back and Next again): the column is inserted once, the handlers are detached before
+			// they are attached, and the rows are loaded afresh.
+			if (Column_Detached.DataGridView == null)
+				filesGrid.Columns.Insert(0, Column_Detached);
 
 			filesGrid.Column_InputFile.HeaderText = Properties.Resources.Sign_File;
 			filesGrid.Column_InputFile.ToolTipText = Properties.Resources.Sign_File;
@@ -46,7 +49,9 @@ namespace CryptoClient.Wizard {
 			filesGrid.Column_Length.ToolTipText = Properties.Resources.Verify_Files_Column_Length_ToolTipText_Attached;
 			filesGrid.Column_OutputFile.HeaderText = Properties.Resources.Text_ResultFile;
 			filesGrid.Column_OutputFile.ToolTipText = Properties.Resources.Text_ResultFile;
+			filesGrid.FileAddedEvent -= filesGrid_FileAddedEvent;
 			filesGrid.FileAddedEvent += filesGrid_FileAddedEvent;
+			filesGrid.SortCompare -= DataGridViewsRoutines.Column_Detached_SortCompare;
 			filesGrid.SortCompare += DataGridViewsRoutines.Column_Detached_SortCompare;
 
 			filesGrid.ResumeLayout(false);
@@ -55,6 +60,7 @@ namespace CryptoClient.Wizard {
 			groupBox_Certificates.ResumeLayout(false);
 			ResumeLayout(false);
 
+			filesGrid.Rows.Clear();
 			foreach (FileData_CoSign Task in Context.Tasks) {
 				filesGrid.AddFile(Task.ID, Task.InputFile, Task.InputFileSize, new FilesGrid.CellText(false, Task.OutputFile));
 			}
@@ -136,16 +142,16 @@ namespace CryptoClient.Wizard {
 				Settings.Trace("[" + MethodBase.GetCurrentMethod().DeclaringType.ToString() + "] | [" + MethodBase.GetCurrentMethod().ToString() + "] - " + "[task.InputFile = " + Task.InputFile + "]"); //TRACE
 
 				DateTime StartTime = DateTime.Now;
-				// Tasks that already carry a result are skipped, so a rerun only touches
-				// unfinished files.
-				if (Task.Result.State == ProceedState.None) {
+				// Only files that CoSign_Analysis opened (state OK) are countersigned; each is
+				// reset to None first, files that failed there keep their error.
+				if (Task.Result.State == ProceedState.OK) {
 					Task.Result.State = ProceedState.None;
-					// An abort stops the whole loop and marks the overall result, while files not
-					// yet reached keep the state None.
+					// An abort marks the overall result; this file and the ones after it (Abort
+					// stays set) are left in state None, not reached.
 					if (Abort || !InvokeUpdateTaskProgress(Task)) {
 						Result.State = ProceedState.Abort;
 						Task.ProceedTime = DateTime.Now - StartTime;
-						break;
+						continue;
 					}
 
 					Base64BinaryStream inputStream = null;
@@ -169,7 +175,7 @@ namespace CryptoClient.Wizard {
 							if (Task.InputFile == Task.OutputFile) {
 								outputFile = Path.GetTempFileName();
 							}
-							outputStream = new Base64BinaryStream(new FileStream(outputFile, FileMode.Create, FileAccess.Write), FileData_CoSign.Base64 ? Base64BinaryStream.ConvertType.ToBase64Text : Base64BinaryStream.ConvertType.ToBinary);
+							outputStream = new Base64BinaryStream(new FileStream(outputFile, FileMode.Create, FileAccess.Write), FileData_CoSign.Base64 ? Base64BinaryStream.ConvertType.ToBase64 : Base64BinaryStream.ConvertType.ToBinary);
 						} catch (Exception Ex) {
 							Task.Result.State = ProceedState.Error;
 							Task.Result.Message = string.Format(Properties.Resources.Sign_Proceed_OutputFileError, Task.OutputFile, Ex.Message);
@@ -212,14 +218,14 @@ namespace CryptoClient.Wizard {
 					if (outputStream != null) {
 						outputStream.Close();
 
-						// A failed or aborted result deletes a separate output file so no partial
-						// signature is left behind; deletion errors are ignored so the run goes
-						// on.
+						// A failed or aborted result deletes the output file (the temporary one
+						// of an in-place run) so no partial signature is left behind; deletion
+						// errors are ignored so the run goes on.
 						if (Task.Result.State == ProceedState.Abort || Task.Result.State == ProceedState.Error) {
 							//outputStream != null
-							if (Task.InputFile != Task.OutputFile) {
+							if (outputFile != Task.InputFile) {
 								try {
-									File.Delete(Task.OutputFile);
+									File.Delete(outputFile);
 								} catch { }
 							}
 						} else if (Task.InputFile == Task.OutputFile) {

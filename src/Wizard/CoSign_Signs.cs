@@ -132,6 +132,7 @@ namespace CryptoClient.Wizard
             button_CheckAll.Enabled = false;
 
             dataGridView.SuspendLayout();
+            dataGridView.Rows.Clear(); // loaded afresh on every activation (Back from the certificates page)
 
             foreach( FileData_CoSign fd in Context.Tasks )
             {
@@ -676,7 +677,7 @@ namespace CryptoClient.Wizard
         /// </summary>
         private void ShowInfo(DataGridViewRow Row)
         {
-            if( Row == null )
+            if( Row == null || Row.Tag == null ) // a row just added has no Tag yet
             {
                 textBox_Info.Text = "";
                 return;
