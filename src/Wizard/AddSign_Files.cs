@@ -34,23 +34,7 @@ namespace CryptoClient.Wizard
             chooseFiles.filesGrid.FileAddedEvent += filesGrid_FileAddedEvent;
         }
 
-        public override bool CanGoNextPage()
-        {
-            chooseFiles.filesGrid.ClearSelection();
-            if (!CheckFileOverwrite())
-                return false;
-            if (!LoadTasksFromGrid(true))
-                return false;
-            return CheckTasks();
-        }
-
-        public override bool CanGoPreviousPage()
-        {
-            LoadTasksFromGrid(false);
-            return true;
-        }
-
-        bool LoadTasksFromGrid(bool CheckForNextPage)
+        protected override bool LoadTasksFromGrid(bool CheckForNextPage)
         {
             Context.Tasks.Clear();
             foreach (FilesGrid.FileEntry entry in chooseFiles.filesGrid.FileEntries)
@@ -66,18 +50,9 @@ namespace CryptoClient.Wizard
 
         protected override void LoadTasks()
         {
-            List<FilesGrid.FileEntry> fileEntries = new List<FilesGrid.FileEntry>(Context.Tasks.Count);
             foreach (FileData_AddSign data in Context.Tasks)
-            {
-                if (!Program.AllowAddFile(data.InputFile))
-                    continue;
                 SourceFiles[data.ID] = data.Detached ? data.SourceFile : null;
-                if (string.IsNullOrEmpty(data.OutputFile))
-                    fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize, GetOutputFile(data.InputFile, false, null)));
-                else
-                    fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize, new FilesGrid.CellText(false, data.OutputFile)));
-            }
-            chooseFiles.filesGrid.FileEntries = fileEntries;
+            chooseFiles.filesGrid.FileEntries = TaskFileEntries(GetOutputFile);
             m_CheckBox_Base64.Checked = FileData_AddSign.Base64;
         }
 
@@ -113,11 +88,11 @@ namespace CryptoClient.Wizard
 
         public static FilesGrid.CellText GetOutputFile(string InputFile, bool FileNameOnly, DataGridViewRow Row)
         {
-            string outputFile = Row == null ? null : Row.Cells["Column_OutputFile"].Value as string;
-            if (!string.IsNullOrEmpty(outputFile) && outputFile != FileRoutines.GetFilePath(InputFile))
-                return new FilesGrid.CellText(false, outputFile);
+            FilesGrid.CellText typed = TypedOutputFile(InputFile, Row);
+            if (typed != null)
+                return typed;
 
-            outputFile = InputFile + Resources.DefaultSignExtension;
+            string outputFile = InputFile + Resources.DefaultSignExtension;
             if (!FileNameOnly && File.Exists(outputFile))
                 return new FilesGrid.CellText(true, string.Format(Resources.Text_FileExists, outputFile));
             return new FilesGrid.CellText(false, outputFile);

@@ -139,6 +139,60 @@ namespace CryptoClient.Wizard {
       return true;
     }
 
+    /// <summary>
+    /// Builds Context.Tasks from the grid's rows; with CheckForNextPage the first bad row stops it and
+    /// false is returned. Pages that build their tasks this way use the Next and Back below.
+    /// </summary>
+    protected virtual bool LoadTasksFromGrid(bool CheckForNextPage) {
+      throw new NotSupportedException();
+    }
+
+    public override bool CanGoNextPage() {
+      chooseFiles.filesGrid.ClearSelection();
+      // Overwrite confirmation runs before the task list is rebuilt.
+      return CheckFileOverwrite() && LoadTasksFromGrid(true) && CheckTasks();
+    }
+
+    public override bool CanGoPreviousPage() {
+      // Going back keeps the current list as tasks whatever the checks say.
+      LoadTasksFromGrid(false);
+      return true;
+    }
+
+    /// <summary>
+    /// Grid entries for the tasks whose input is still accepted; a task with no output gets the default
+    /// that GetOutputFile suggests.
+    /// </summary>
+    protected System.Collections.Generic.List<FilesGrid.FileEntry> TaskFileEntries(FilesGrid.GetOutputFileDelegate GetOutputFile) {
+      System.Collections.Generic.List<FilesGrid.FileEntry> fileEntries = new System.Collections.Generic.List<FilesGrid.FileEntry>(Context.Tasks.Count);
+      foreach (T data in Context.Tasks) {
+        if (!Program.AllowAddFile(data.InputFile))
+          continue;
+        fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize,
+          string.IsNullOrEmpty(data.OutputFile) ? GetOutputFile(data.InputFile, false, null) : new FilesGrid.CellText(false, data.OutputFile)));
+      }
+      return fileEntries;
+    }
+
+    /// <summary>
+    /// The output the user typed or chose in the row, or null when the cell is empty or holds only the
+    /// input's folder.
+    /// </summary>
+    protected static FilesGrid.CellText TypedOutputFile(string InputFile, DataGridViewRow Row) {
+      string outputFile = Row == null ? null : Row.Cells["Column_OutputFile"].Value as string;
+      if (!string.IsNullOrEmpty(outputFile) && outputFile != FileRoutines.GetFilePath(InputFile))
+        return new FilesGrid.CellText(false, outputFile);
+      return null;
+    }
+
+    /// <summary>
+    /// The output of pages that rewrite the signed file: the one the user typed or chose, by default the
+    /// input itself.
+    /// </summary>
+    protected static FilesGrid.CellText InPlaceOutputFile(string InputFile, bool FileNameOnly, DataGridViewRow Row) {
+      return TypedOutputFile(InputFile, Row) ?? new FilesGrid.CellText(false, InputFile);
+    }
+
     protected T GetTaskByID(Guid ID) {
       foreach (T t in Context.Tasks) {
         if (t.ID == ID) {

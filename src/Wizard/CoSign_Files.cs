@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
 using CryptoClient.Properties;
 
@@ -26,7 +25,7 @@ namespace CryptoClient.Wizard
             filesGrid.Column_LastWriteTime.Visible = false;
             filesGrid.Column_OutputFile.HeaderText = filesGrid.Column_OutputFile.ToolTipText = Resources.Text_ResultFile;
             filesGrid.OutputFileButtonToolTip = Resources.Text_ResultFile;
-            filesGrid.GetOutputFile = GetOutputFile;
+            filesGrid.GetOutputFile = InPlaceOutputFile;
             filesGrid.SetupOutputFileDialog = SetupOutputFileDialog;
             filesGrid.CheckInputFile = CryptoRoutines.IsSignedFile;
             // Overwriting is the normal case here: by default the signed file itself is the result.
@@ -64,27 +63,11 @@ namespace CryptoClient.Wizard
             filesGrid.SortCompare += DataGridViewsRoutines.Column_Detached_SortCompare;
         }
 
-        public override bool CanGoNextPage()
-        {
-            chooseFiles.filesGrid.ClearSelection();
-            if (!CheckFileOverwrite())
-                return false;
-            if (!LoadTasksFromGrid(true))
-                return false;
-            return CheckTasks();
-        }
-
-        public override bool CanGoPreviousPage()
-        {
-            LoadTasksFromGrid(false);
-            return true;
-        }
-
         /// <summary>
         /// Задания по строкам списка. CheckForNextPage - с проверками (первая ошибка выделяет строку и прерывает);
         /// иначе ошибочные файл результата и исходный файл не сохраняются и при возврате выбираются заново.
         /// </summary>
-        bool LoadTasksFromGrid(bool CheckForNextPage)
+        protected override bool LoadTasksFromGrid(bool CheckForNextPage)
         {
             Context.Tasks.Clear();
             FileData_CoSign.Base64 = m_CheckBox_Base64.Checked;
@@ -107,24 +90,8 @@ namespace CryptoClient.Wizard
 
         protected override void LoadTasks()
         {
-            List<FilesGrid.FileEntry> fileEntries = new List<FilesGrid.FileEntry>(Context.Tasks.Count);
-            foreach (FileData_CoSign task in Context.Tasks)
-                if (Program.AllowAddFile(task.InputFile))
-                    fileEntries.Add(new FilesGrid.FileEntry(task.ID, task.InputFile, task.InputFileSize,
-                        string.IsNullOrEmpty(task.OutputFile) ? GetOutputFile(task.InputFile, false, null) : new FilesGrid.CellText(false, task.OutputFile)));
-            chooseFiles.filesGrid.FileEntries = fileEntries;
+            chooseFiles.filesGrid.FileEntries = TaskFileEntries(InPlaceOutputFile);
             m_CheckBox_Base64.Checked = FileData_CoSign.Base64;
-        }
-
-        /// <summary>
-        /// Файл результата: указанный пользователем, по умолчанию - сам подписанный файл.
-        /// </summary>
-        public static FilesGrid.CellText GetOutputFile(string InputFile, bool FileNameOnly, DataGridViewRow Row)
-        {
-            string outputFile = Row == null ? null : Row.Cells["Column_OutputFile"].Value as string;
-            if (!string.IsNullOrEmpty(outputFile) && outputFile != FileRoutines.GetFilePath(InputFile))
-                return new FilesGrid.CellText(false, outputFile);
-            return new FilesGrid.CellText(false, InputFile);
         }
 
         void SetupOutputFileDialog(FileDialog FileDialog, DataGridViewRow Row)

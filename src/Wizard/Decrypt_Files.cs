@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
-using System.Collections.Generic;
 
 namespace CryptoClient.Wizard
 {
@@ -26,23 +25,7 @@ namespace CryptoClient.Wizard
             m_CheckBox_Base64.Visible = false;
         }
 
-        public override bool CanGoNextPage()
-        {
-            chooseFiles.filesGrid.ClearSelection();
-            if (!CheckFileOverwrite())
-                return false;
-            if (!LoadTasksFromGrid(true))
-                return false;
-            return CheckTasks();
-        }
-
-        public override bool CanGoPreviousPage()
-        {
-            LoadTasksFromGrid(false);
-            return true;
-        }
-
-        bool LoadTasksFromGrid(bool CheckForNextPage)
+        protected override bool LoadTasksFromGrid(bool CheckForNextPage)
         {
             Context.Tasks.Clear();
             foreach (FilesGrid.FileEntry entry in chooseFiles.filesGrid.FileEntries)
@@ -56,27 +39,17 @@ namespace CryptoClient.Wizard
 
         protected override void LoadTasks()
         {
-            List<FilesGrid.FileEntry> fileEntries = new List<FilesGrid.FileEntry>(Context.Tasks.Count);
-            foreach (FileData data in Context.Tasks)
-            {
-                if (!Program.AllowAddFile(data.InputFile))
-                    continue;
-                if (string.IsNullOrEmpty(data.OutputFile))
-                    fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize, GetOutputFile(data.InputFile, false, null)));
-                else
-                    fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize, new FilesGrid.CellText(false, data.OutputFile)));
-            }
-            chooseFiles.filesGrid.FileEntries = fileEntries;
+            chooseFiles.filesGrid.FileEntries = TaskFileEntries(GetOutputFile);
         }
 
         public static FilesGrid.CellText GetOutputFile(string InputFile, bool FileNameOnly, DataGridViewRow Row)
         {
-            string outputFile = Row == null ? null : Row.Cells["Column_OutputFile"].Value as string;
-            if (!string.IsNullOrEmpty(outputFile) && outputFile != FileRoutines.GetFilePath(InputFile))
-                return new FilesGrid.CellText(false, outputFile);
+            FilesGrid.CellText typed = TypedOutputFile(InputFile, Row);
+            if (typed != null)
+                return typed;
 
             // The default name drops the encryption extension (any last extension of a file named otherwise).
-            outputFile = InputFile.EndsWith(CryptoClient.Properties.Resources.DefaultEncryptExtension, StringComparison.OrdinalIgnoreCase)
+            string outputFile = InputFile.EndsWith(CryptoClient.Properties.Resources.DefaultEncryptExtension, StringComparison.OrdinalIgnoreCase)
                 ? InputFile.Substring(0, InputFile.Length - CryptoClient.Properties.Resources.DefaultEncryptExtension.Length)
                 : Path.Combine(Path.GetDirectoryName(InputFile), Path.GetFileNameWithoutExtension(InputFile));
             if (!FileNameOnly && File.Exists(outputFile))

@@ -26,7 +26,7 @@ namespace CryptoClient.Wizard
             filesGrid.Column_LastWriteTime.Visible = false;
             filesGrid.Column_OutputFile.HeaderText = filesGrid.Column_OutputFile.ToolTipText = Resources.Text_ResultFile;
             filesGrid.OutputFileButtonToolTip = Resources.Text_ResultFile;
-            filesGrid.GetOutputFile = GetOutputFile;
+            filesGrid.GetOutputFile = InPlaceOutputFile;
             filesGrid.SetupOutputFileDialog = SetupOutputFileDialog;
             filesGrid.CheckInputFile = CryptoRoutines.IsSignedFile;
 
@@ -56,27 +56,11 @@ namespace CryptoClient.Wizard
             filesGrid.SortCompare += DataGridViewsRoutines.Column_Detached_SortCompare;
         }
 
-        public override bool CanGoNextPage()
-        {
-            chooseFiles.filesGrid.ClearSelection();
-            if (!CheckFileOverwrite())
-                return false;
-            if (!LoadTasksFromGrid(true))
-                return false;
-            return CheckTasks();
-        }
-
-        public override bool CanGoPreviousPage()
-        {
-            LoadTasksFromGrid(false);
-            return true;
-        }
-
         /// <summary>
         /// Задачи по строкам списка; при переходе вперед - только если у каждого файла есть результат, а у
         /// отсоединенной подписи - файл данных.
         /// </summary>
-        bool LoadTasksFromGrid(bool CheckForNextPage)
+        protected override bool LoadTasksFromGrid(bool CheckForNextPage)
         {
             FileData_DeleteSign.Base64 = m_CheckBox_Base64.Checked;
             Context.Tasks.Clear();
@@ -100,17 +84,7 @@ namespace CryptoClient.Wizard
         protected override void LoadTasks()
         {
             m_CheckBox_Base64.Checked = FileData_DeleteSign.Base64;
-            System.Collections.Generic.List<FilesGrid.FileEntry> fileEntries = new System.Collections.Generic.List<FilesGrid.FileEntry>(Context.Tasks.Count);
-            foreach (FileData data in Context.Tasks)
-            {
-                if (!Program.AllowAddFile(data.InputFile))
-                    continue;
-                if (string.IsNullOrEmpty(data.OutputFile))
-                    fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize, GetOutputFile(data.InputFile, false, null)));
-                else
-                    fileEntries.Add(new FilesGrid.FileEntry(data.ID, data.InputFile, data.InputFileSize, new FilesGrid.CellText(false, data.OutputFile)));
-            }
-            chooseFiles.filesGrid.FileEntries = fileEntries;
+            chooseFiles.filesGrid.FileEntries = TaskFileEntries(InPlaceOutputFile);
         }
 
         /// <summary>
@@ -182,17 +156,6 @@ namespace CryptoClient.Wizard
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                     SetDetached(row, true, dialog.FileName);
             }
-        }
-
-        /// <summary>
-        /// По умолчанию подписи удаляются на месте: результат - сам подписанный файл.
-        /// </summary>
-        public static FilesGrid.CellText GetOutputFile(string InputFile, bool FileNameOnly, DataGridViewRow Row)
-        {
-            string outputFile = Row == null ? null : Row.Cells["Column_OutputFile"].Value as string;
-            if (!string.IsNullOrEmpty(outputFile) && outputFile != FileRoutines.GetFilePath(InputFile))
-                return new FilesGrid.CellText(false, outputFile);
-            return new FilesGrid.CellText(false, InputFile);
         }
 
         void SetupOutputFileDialog(FileDialog FileDialog, DataGridViewRow Row)
