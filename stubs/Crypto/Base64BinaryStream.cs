@@ -6,14 +6,14 @@ using System.IO;
 namespace SPS.Crypto
 {
     /// <summary>
-    /// Wraps a stream of CMS data that may be Base64 text. Reading (ToBinary, FromBase64) gives binary
+    /// Wraps a stream of CMS data that may be Base64 text. Reading (ToBinary) gives binary
     /// whether the inner stream holds DER or Base64 (PEM armour lines are skipped). Writing in ToBase64
-    /// or ToBase64Text writes Base64 text in 64-character lines; writing in ToBinary or FromBase64
+    /// or ToBase64Text writes Base64 text in 64-character lines; writing in ToBinary
     /// passes the bytes through unchanged. Close writes the last group and closes the inner stream.
     /// </summary>
     public class Base64BinaryStream : Stream
     {
-        public enum ConvertType { ToBase64, FromBase64, ToBinary, ToBase64Text }
+        public enum ConvertType { ToBase64, ToBinary, ToBase64Text }
 
         const string Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/";
         const int LineLength = 64;

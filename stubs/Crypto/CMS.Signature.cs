@@ -72,8 +72,6 @@ namespace SPS.Crypto
 
             int IComparable.CompareTo(object obj) { return CompareTo(obj as Signature); }
 
-            internal int[] Path { get { return path; } }
-
             internal static X509IssuerSerial ToIssuerSerial(SignerID id)
             {
                 X509IssuerSerial result = new X509IssuerSerial();
@@ -159,22 +157,16 @@ namespace SPS.Crypto
 
             /// <summary>The parsed message. For a detached message opened with its content, its signers carry the content digests.</summary>
             public CmsSignedData Message { get; private set; }
-            /// <summary>True when the message does not hold the signed content.</summary>
-            public bool Detached { get; private set; }
             /// <summary>The certificates in the message.</summary>
             public X509Certificate2Collection Certificates { get; private set; }
             /// <summary>The signers of the message, each with its countersignatures and time-stamps below it.</summary>
             public Signature[] Signatures { get; private set; }
-
-            /// <summary>Builds the handle of a message already parsed (e.g. one just rebuilt).</summary>
-            public HCRYPTMSG(CmsSignedData message) : this(message, null) { }
 
             HCRYPTMSG(CmsSignedData message, IDictionary contentDigests)
             {
                 if (message == null) throw new ArgumentNullException("message");
                 Message = message;
                 this.contentDigests = contentDigests;
-                Detached = message.SignedContent == null;
                 Certificates = new X509Certificate2Collection();
                 foreach (BcX509Certificate c in message.GetCertificates("Collection").GetMatches(null))
                     Certificates.Add(new X509Certificate2(c.GetEncoded()));

@@ -282,10 +282,8 @@ namespace SPS.Crypto
             }
             if (!Matches(signature.SignerInformation.SignerID, cert))
                 throw new CmsException("Сертификат не соответствует подписи.");
-            bool valid;
-            try { valid = signature.SignerInformation.Verify(cert.GetPublicKey()); }
-            catch (CmsException ex) { throw new CmsException("Подпись неверна: " + ex.Message, ex); }
-            if (!valid) throw new CmsException("Подпись неверна.");
+            if (!signature.SignerInformation.Verify(cert.GetPublicKey()))
+                throw new CmsException("значение подписи не соответствует открытому ключу сертификата");
         }
         #endregion
     }

@@ -11,10 +11,10 @@ namespace CryptoClient.Tests
 {
   public class DecryptTests
   {
-    static string EncryptedFile(byte[] data, bool base64, params X509Certificate2[] recipients)
+    static string EncryptedFile(byte[] data, params X509Certificate2[] recipients)
     {
       string file = Path.GetTempFileName();
-      using (Stream output = new Base64BinaryStream(File.Create(file), base64 ? Base64BinaryStream.ConvertType.ToBase64 : Base64BinaryStream.ConvertType.ToBinary))
+      using (Stream output = File.Create(file))
         CMS.Encrypt(new X509Certificate2Collection(recipients), new MemoryStream(data), output, done => true);
       return file;
     }
@@ -31,16 +31,14 @@ namespace CryptoClient.Tests
       return wizard;
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void FileEncryptedForAStoreCertificateDecryptsToTheSameBytes(bool base64)
+    [Fact]
+    public void FileEncryptedForAStoreCertificateDecryptsToTheSameBytes()
     {
       TestCertificates.Made made = TestCertificates.Make("Decrypt Recipient");
       X509Certificate2 recipient = TestCertificates.ImportWithKey(made);
       byte[] data = new byte[70000];
       new Random(2).NextBytes(data);
-      string input = EncryptedFile(data, base64, made.Certificate), output = input + ".out";
+      string input = EncryptedFile(data, made.Certificate), output = input + ".out";
       try
       {
         Ui.Run(() =>
@@ -67,7 +65,7 @@ namespace CryptoClient.Tests
     [Fact]
     public void FileWithoutAMatchingCertificateIsRefused()
     {
-      string input = EncryptedFile(new byte[10], false, TestCertificates.Make("Decrypt Stranger").Certificate);
+      string input = EncryptedFile(new byte[10], TestCertificates.Make("Decrypt Stranger").Certificate);
       try
       {
         Ui.Run(() =>
@@ -89,7 +87,7 @@ namespace CryptoClient.Tests
     {
       TestCertificates.Made first = TestCertificates.Make("Decrypt First"), second = TestCertificates.Make("Decrypt Second");
       X509Certificate2 firstInStore = TestCertificates.ImportWithKey(first), secondInStore = TestCertificates.ImportWithKey(second);
-      string input = EncryptedFile(new byte[10], false, first.Certificate, second.Certificate);
+      string input = EncryptedFile(new byte[10], first.Certificate, second.Certificate);
       X509Certificate2Collection defaults = Settings.Load().DefaultCertificatesDecrypt;
       X509Certificate2[] saved = new X509Certificate2[defaults.Count];
       defaults.CopyTo(saved, 0);

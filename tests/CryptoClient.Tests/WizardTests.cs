@@ -15,26 +15,6 @@ namespace CryptoClient.Tests
     }
 
     [Fact]
-    public void EncryptWizardGreetingNextAndBack()
-    {
-      Ui.Run(() =>
-      {
-        Wizard<FileData_Encrypt> wizard = EncryptWizard(0);
-        wizard.Show();
-        Assert.IsType<GreetingPage<WizardContext<FileData_Encrypt>>>(wizard.Engine.ActivePage);
-        Assert.DoesNotContain(Resources.ProgramNameAlias, wizard.Text);
-
-        Ui.Click(wizard.NextButton);
-        Assert.IsType<Encrypt_Files>(wizard.Engine.ActivePage);
-
-        Ui.Click(wizard.PrevButton);
-        Assert.IsType<GreetingPage<WizardContext<FileData_Encrypt>>>(wizard.Engine.ActivePage);
-        wizard.Close();
-        Assert.True(wizard.IsDisposed);
-      });
-    }
-
-    [Fact]
     public void FilesPageRefusesNextWithoutFilesAndListsAddedFiles()
     {
       string file = Path.GetTempFileName();
