@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -36,7 +38,10 @@ namespace CryptoClient.Tests
         generator.Init(new KeyGenerationParameters(random, 2048));
       else
         generator.Init(new KeyGenerationParameters(random, 256));
-      AsymmetricCipherKeyPair pair = generator.GenerateKeyPair();
+      AsymmetricCipherKeyPair pair;
+      // Mono's store loses an RSA key whose private parts have a leading zero byte: such keys are made again.
+      do pair = generator.GenerateKeyPair();
+      while (pair.Private is RsaPrivateCrtKeyParameters && !FullLength((RsaPrivateCrtKeyParameters)pair.Private));
       X509V3CertificateGenerator cg = new X509V3CertificateGenerator();
       X509Name name = new X509Name("CN=" + cn + ",O=CryptoClient Tests");
       cg.SetSerialNumber(BigInteger.ProbablePrime(64, random));
@@ -55,6 +60,13 @@ namespace CryptoClient.Tests
       using (FileStream f = File.Create(pfx))
         store.Save(f, "test".ToCharArray(), random);
       return new Made { Certificate = new X509Certificate2(bc.GetEncoded()), PrivateKey = pair.Private, PfxFile = pfx };
+    }
+
+    static bool FullLength(RsaPrivateCrtKeyParameters key)
+    {
+      int length = key.Modulus.ToByteArrayUnsigned().Length;
+      return key.Exponent.ToByteArrayUnsigned().Length == length
+        && new[] { key.P, key.Q, key.DP, key.DQ, key.QInv }.All(part => part.ToByteArrayUnsigned().Length == length / 2);
     }
 
     /// <summary>
