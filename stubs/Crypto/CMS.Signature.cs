@@ -164,7 +164,6 @@ namespace SPS.Crypto
 
             HCRYPTMSG(CmsSignedData message, IDictionary contentDigests)
             {
-                if (message == null) throw new ArgumentNullException("message");
                 Message = message;
                 this.contentDigests = contentDigests;
                 Certificates = new X509Certificate2Collection();
