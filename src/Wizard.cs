@@ -134,6 +134,7 @@ namespace CryptoClient
         p.StartInfo.FileName = Assembly.GetExecutingAssembly().Location;
         p.StartInfo.Arguments = this.ApplicationKey + outputFileList;
         p.Start();
+        p.Dispose();
       }
     }
   }

@@ -180,6 +180,9 @@ namespace CryptoClient.Wizard
             {
                 return false;
             }
+            // A skip stops only the file that is current when it is confirmed: it is cleared as the
+            // next task starts.
+            Pass = false;
             bool ret = (bool)Invoke(UpdateTaskProgress, Task);
             Settings.Trace(string.Format("[{0}] < [{1}] - {2}", MethodBase.GetCurrentMethod().DeclaringType.ToString(), MethodBase.GetCurrentMethod().ToString(), ret.ToString()));
             return ret;
@@ -279,8 +282,7 @@ namespace CryptoClient.Wizard
             }
             // PathEllipsis shortens long paths in the middle so the start and the file name stay
             // visible in the fixed-width label.
-            TextRenderer.DrawText(e.Graphics, label_FileName.Text ?? "", label_FileName.Font, e.ClipRectangle, label_FileName.ForeColor, TextFormatFlags.PathEllipsis);
-            e.Dispose();
+            TextRenderer.DrawText(e.Graphics, label_FileName.Text ?? "", label_FileName.Font, label_FileName.ClientRectangle, label_FileName.ForeColor, TextFormatFlags.PathEllipsis);
         }
 
         protected override void Dispose(bool disposing)

@@ -229,8 +229,17 @@ namespace CryptoClient.Wizard {
 								} catch { }
 							}
 						} else if (Task.InputFile == Task.OutputFile) {
-							File.Delete(Task.InputFile);
-							File.Move(outputFile, Task.InputFile);
+							// The input is replaced by a copy, so an input that cannot be replaced
+							// stays as it was and makes the task an error.
+							try {
+								File.Copy(outputFile, Task.InputFile, true);
+							} catch (Exception Ex) {
+								Task.Result.State = ProceedState.Error;
+								Task.Result.Message = string.Format(Properties.Resources.Sign_Proceed_OutputFileError, Task.OutputFile, Ex.Message);
+							}
+							try {
+								File.Delete(outputFile);
+							} catch { }
 						}
 					}
 

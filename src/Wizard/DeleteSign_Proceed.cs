@@ -385,11 +385,23 @@ namespace CryptoClient.Wizard
                         {
                             if (task.InputFile == task.OutputFile)
                             {
-                                // Delete then Move: File.Move fails if the target exists. If Move
-                                // throws, the input is already gone and the result exists only in
-                                // the temp file.
-                                File.Delete(task.InputFile);
-                                File.Move(fileOut, task.InputFile);
+                                // The input is replaced by a copy of the temp file, so an input
+                                // that cannot be replaced stays as it was and makes the task an
+                                // error; the temp file is removed either way.
+                                try
+                                {
+                                    File.Copy(fileOut, task.InputFile, true);
+                                }
+                                catch (Exception ex)
+                                {
+                                    task.Result.State = ProceedState.Error;
+                                    task.Result.Message = string.Format(Properties.Resources.Sign_Proceed_OutputFileError, task.OutputFile, ex.Message);
+                                }
+                                try
+                                {
+                                    File.Delete(fileOut);
+                                }
+                                catch { }
                             }
                         }
                     }

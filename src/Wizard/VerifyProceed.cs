@@ -433,10 +433,9 @@ namespace CryptoClient.Wizard
       }
       else if (signatureStatus.Status == CryptoRoutines.Status.OK)
       {
-        // A valid signature whose certificate is missing or not checked gives a warning. With a
-        // certificate that failed its check, neither condition holds, so the result stays 2. Children
-        // can only turn the warning into an error.
-        if (signatureStatus.Certificate == null || signatureStatus.CertificateStatus == CryptoRoutines.Status.None)
+        // A valid signature whose certificate is missing, not checked or failed its check (revocation
+        // included) gives a warning. Children can only turn the warning into an error.
+        if (signatureStatus.Certificate == null || signatureStatus.CertificateStatus != CryptoRoutines.Status.OK)
         {
           // cert == null -> no revocation
           result = 1; // warning

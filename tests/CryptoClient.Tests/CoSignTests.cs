@@ -64,9 +64,9 @@ namespace CryptoClient.Tests
 
     /// <summary>
     /// Runs the Co-sign wizard as the main window starts it (options from FileData_CoSign.Initialize), from the files
-    /// page to the results; onSigns ticks signatures on CoSign_Signs. Returns the task.
+    /// page to the results; onSigns ticks signatures on CoSign_Signs. Returns the task, which ends in the expected state.
     /// </summary>
-    FileData_CoSign CoSign(string file, bool base64, Action<Wizard<FileData_CoSign>, DataGridView> onSigns)
+    FileData_CoSign CoSign(string file, bool base64, Action<Wizard<FileData_CoSign>, DataGridView> onSigns, ProceedState expected = ProceedState.OK)
     {
       FileData_CoSign.Initialize(base64, false, new X509Certificate2Collection(cosigner));
       FileData_CoSign task = null;
@@ -81,7 +81,13 @@ namespace CryptoClient.Tests
           Assert.IsType<CoSign_Analysis>(wizard.Engine.ActivePage);
           Ui.Click(wizard.NextButton);
           Ui.WaitFor(() => wizard.Engine.ActivePage is CoSign_Signs);
-          onSigns(wizard, Ui.Find<DataGridView>((Control)wizard.Engine.ActivePage, "dataGridView"));
+          DataGridView tree = Ui.Find<DataGridView>((Control)wizard.Engine.ActivePage, "dataGridView");
+          onSigns(wizard, tree);
+          // Back from the certificates page lists the files and signatures once.
+          int rows = tree.Rows.Count;
+          Ui.Click(wizard.NextButton);
+          Ui.Click(wizard.PrevButton);
+          Assert.Equal(rows, tree.Rows.Count);
           while (!(wizard.Engine.ActivePage is CoSign_Proceed))
             Ui.Click(wizard.NextButton);
           Ui.Click(wizard.NextButton);
@@ -93,7 +99,7 @@ namespace CryptoClient.Tests
           wizard.Close();
         }
       });
-      Assert.Equal(ProceedState.OK, task.Result.State);
+      Assert.Equal(expected, task.Result.State);
       return task;
     }
 
@@ -176,6 +182,27 @@ namespace CryptoClient.Tests
       CMS.VerifySignature(handle, firstSignature, first.Certificate);
       CMS.VerifySignature(handle, secondSignature, second.Certificate);
       CMS.VerifySignature(handle, CounterSignatures(secondSignature).Single(), cosigner);
+    }
+
+    [Fact]
+    public void FileThatCannotBeReplacedStaysAndTheTaskIsAnError()
+    {
+      TestCertificates.Made signer = TestCertificates.Make("CoSign Locked Signer");
+      string file = Path.Combine(folder, "act.txt.sig");
+      byte[] signed = Sign(true, new[] { signer });
+      File.WriteAllBytes(file, signed);
+
+      // A file that cannot be replaced: the in-place result is an error and the file stays as it was.
+      DeleteSignTests.Immutable(file, true);
+      try
+      {
+        CoSign(file, false, (wizard, grid) => Tick(grid, s => true), ProceedState.Error);
+        Assert.Equal(signed, File.ReadAllBytes(file));
+      }
+      finally
+      {
+        DeleteSignTests.Immutable(file, false);
+      }
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -156,6 +157,40 @@ namespace CryptoClient.Tests
       finally
       {
         Directory.Delete(folder, true);
+      }
+    }
+
+    [Fact]
+    public void FileThatCannotBeReplacedStaysAndTheTaskIsAnError()
+    {
+      string folder = TempFolder();
+      try
+      {
+        string file = Path.Combine(folder, "act.txt.sig");
+        byte[] signed = SignTwice(true, false);
+        File.WriteAllBytes(file, signed);
+
+        // A file that cannot be replaced: the in-place result is an error and the file stays as it was.
+        Immutable(file, true);
+        Assert.Equal(new[] { Resources.Text_Error }, RunWizard(file, null, false, s => Name(s) == "DeleteSign Second"));
+        Assert.Equal(signed, File.ReadAllBytes(file));
+      }
+      finally
+      {
+        Immutable(Path.Combine(folder, "act.txt.sig"), false);
+        Directory.Delete(folder, true);
+      }
+    }
+
+    /// <summary>
+    /// Sets or clears the file's immutable attribute (chattr, as root): nothing may then write, replace or delete it.
+    /// </summary>
+    internal static void Immutable(string file, bool on)
+    {
+      using (Process chattr = Process.Start(new ProcessStartInfo("chattr", (on ? "+i \"" : "-i \"") + file + "\"") { UseShellExecute = false }))
+      {
+        chattr.WaitForExit();
+        Assert.Equal(0, chattr.ExitCode);
       }
     }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
 using CryptoClient.Properties;
 using CryptoClient.Wizard;
 using Org.BouncyCastle.Cms;
@@ -54,6 +55,38 @@ namespace CryptoClient.Tests
       {
         File.Delete(input);
         File.Delete(output);
+      }
+    }
+
+    [Fact]
+    public void SkipConfirmedWhileAFileFailsLeavesTheNextFile()
+    {
+      TestCertificates.Made recipient = TestCertificates.Make("Encrypt Skip Recipient");
+      string missing = Path.GetTempFileName(), input = Path.GetTempFileName();
+      File.Delete(missing);
+      File.WriteAllBytes(input, new byte[1000]);
+      try
+      {
+        Ui.Run(() =>
+        {
+          FileData_Encrypt.Initialize(false, new X509Certificate2Collection(recipient.Certificate));
+          WizardContext<FileData_Encrypt> context = new WizardContext<FileData_Encrypt>();
+          context.Tasks.Add(new FileData_Encrypt(Guid.NewGuid(), missing, 1000, missing + ".enc"));
+          context.Tasks.Add(new FileData_Encrypt(Guid.NewGuid(), input, 1000, input + ".enc"));
+          Wizard<FileData_Encrypt> wizard = EncryptWizard(context, 3);
+          wizard.Show();
+          Ui.Click(wizard.NextButton);
+          // Yes to the skip while the first file, which cannot be opened, is current.
+          Ui.Modal<Form>(() => Ui.Click(Ui.Find<Button>((Control)wizard.Engine.ActivePage, "button_Pass")), box => box.DialogResult = DialogResult.Yes);
+          Ui.WaitFor(() => wizard.Engine.ActivePage is Encrypt_Results);
+          Assert.Equal(new[] { ProceedState.Error, ProceedState.OK }, context.Tasks.Select(t => t.Result.State).ToArray());
+          wizard.Close();
+        });
+      }
+      finally
+      {
+        File.Delete(input);
+        File.Delete(input + ".enc");
       }
     }
 

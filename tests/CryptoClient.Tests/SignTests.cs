@@ -213,8 +213,8 @@ namespace CryptoClient.Tests
     public void CancelThroughProgressDeletesThePartialOutput()
     {
       FieldInfo pass = typeof(Base_Proceed<FileData_Sign>).GetField("Pass", BindingFlags.Instance | BindingFlags.NonPublic);
-      // Pass is set once the run has started: the first progress report answers false.
-      FileData_Sign task = Run(4, false, started: page => pass.SetValue(page, true));
+      // Pass is set as the file starts (its name shows): the first progress report answers false.
+      FileData_Sign task = Run(4, false, started: page => Ui.Find<System.Windows.Forms.Label>(page, "label_FileName").TextChanged += delegate { pass.SetValue(page, true); });
       Assert.Equal(ProceedState.Abort, task.Result.State);
       Assert.False(File.Exists(task.OutputFile));
     }

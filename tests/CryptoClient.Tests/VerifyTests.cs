@@ -219,7 +219,8 @@ namespace CryptoClient.Tests
           DataGridViewRow row = SignatureRows(grid).Single();
           Assert.Equal(Resources.Text_SignOK, row.Cells["Column_SignStatus"].Value);
           Assert.Equal(Resources.Text_Error, row.Cells["Column_CertificateStatus"].Value);
-          Assert.Equal(new[] { Resources.Text_Error }, Results(wizard));
+          // A valid signature whose certificate fails its check is a warning, not an error.
+          Assert.Equal(new[] { "Сертификат не проверен" }, Results(wizard));
         });
       }
       finally
