@@ -162,6 +162,7 @@ namespace CryptoClient.MainForm
             // Runs after ShowDialog returns, so it always stores the options from the finished or
             // cancelled wizard. Base64Encrypt has to stay a field because it is an out target.
             FileData_Encrypt.Save(out Settings.Load().Base64Encrypt);
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -176,6 +177,7 @@ namespace CryptoClient.MainForm
                 new WizardContext<FileData_Decrypt>(), Settings.Load().ShowGreetingDecrypt ? 0 : 1, false,
                 Properties.Resources.fj_logo);
             Wizard.ShowDialog();
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -195,6 +197,7 @@ namespace CryptoClient.MainForm
             // Both flags are out targets, so they have to stay fields and cannot become
             // properties.
             FileData_Sign.Save(out Settings.Load().Base64Sign, out Settings.Load().AttachedSign);
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -212,6 +215,7 @@ namespace CryptoClient.MainForm
             Wizard.ShowDialog();
 
             FileData_Verify.Save(out Settings.Load().CheckCertificatesVerify);
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -228,6 +232,7 @@ namespace CryptoClient.MainForm
             Wizard.ShowDialog();
 
             FileData_AddSign.Save(out Settings.Load().Base64AddSign);
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -245,6 +250,7 @@ namespace CryptoClient.MainForm
             Wizard.ShowDialog();
 
             FileData_CoSign.Save(out Settings.Load().Base64CoSign, out Settings.Load().CheckCertificatesCoSign);
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -263,6 +269,7 @@ namespace CryptoClient.MainForm
             Wizard.ShowDialog();
 
             FileData_DeleteSign.Save(out Settings.Load().Base64DeleteSign, out Settings.Load().CheckCertificatesDeleteSign);
+            Wizard.Dispose();
         }
 
         /// <summary>
@@ -270,7 +277,8 @@ namespace CryptoClient.MainForm
         /// </summary>
         private void About_Click(object sender, EventArgs e)
         {
-            new About().ShowDialog();
+            using (About Dialog = new About())
+                Dialog.ShowDialog();
         }
 
         /// <summary>
@@ -278,7 +286,8 @@ namespace CryptoClient.MainForm
         /// </summary>
         private void Licenses_Click(object sender, EventArgs e)
         {
-            new Licenses().ShowDialog(this);
+            using (Licenses Dialog = new Licenses())
+                Dialog.ShowDialog(this);
         }
 
         /// <summary>
@@ -288,6 +297,7 @@ namespace CryptoClient.MainForm
         {
             UpdateDialog Update = new UpdateDialog(null);
             Update.ShowDialog();
+            Update.Dispose();
         }
 
         /// <summary>
@@ -295,7 +305,8 @@ namespace CryptoClient.MainForm
         /// </summary>
         private void Settings_Click(object sender, EventArgs e)
         {
-            new SettingsForm().ShowDialog();
+            using (SettingsForm Dialog = new SettingsForm())
+                Dialog.ShowDialog();
         }
 
         protected override void Dispose(bool disposing)

@@ -63,10 +63,12 @@ namespace CryptoClient.MainForm
           ( r.Width <= 0 ) || ( r.Height <= 0 ) )
         return;
 
-      PaintEventArgs.Graphics.FillRectangle( new System.Drawing.Drawing2D.LinearGradientBrush( r, Color.Gainsboro, Color.White,
-        System.Drawing.Drawing2D.LinearGradientMode.Vertical ), r ); 
+      using( System.Drawing.Drawing2D.LinearGradientBrush Brush = new System.Drawing.Drawing2D.LinearGradientBrush( r, Color.Gainsboro, Color.White,
+        System.Drawing.Drawing2D.LinearGradientMode.Vertical ) )
+        PaintEventArgs.Graphics.FillRectangle( Brush, r ); 
 
-      PaintEventArgs.Graphics.FillRectangle( new SolidBrush( Color.White ),
+      using( SolidBrush Brush = new SolidBrush( Color.White ) )
+        PaintEventArgs.Graphics.FillRectangle( Brush,
               new Rectangle( 0, r.Height, ClientRectangle.Width, ClientRectangle.Height - r.Height ) );
     }
 

@@ -71,9 +71,9 @@ namespace CryptoClient.MainForm
 		}
 
 		/// <summary>
-		/// The flow panel height is the lowest bottom edge of its controls, margins included. For
-		/// example, Top 0 with margins 3 + 3 and height 45 gives 51, and the section height becomes
-		/// 54 + 51 = 105.
+		/// The flow panel height is the lowest bottom edge of its controls, bottom margin included
+		/// (the flow panel already places Top below the top margin). For example, Top 3 with a
+		/// bottom margin of 3 and height 45 gives 51, and the section height becomes 54 + 51 = 105.
 		/// </summary>
 		private void FlowLayoutPanel_SizeChanged(object sender, EventArgs e)
 		{
@@ -81,7 +81,7 @@ namespace CryptoClient.MainForm
 
 			foreach (Control Control in FlowLayoutPanel.Controls)
 			{
-				int Next = Control.Top + Control.Margin.Top + Control.Height + Control.Margin.Bottom;
+				int Next = Control.Top + Control.Height + Control.Margin.Bottom;
 
 				if (Next > Height)
 					Height = Next;
@@ -98,6 +98,9 @@ namespace CryptoClient.MainForm
 			// The left half fades from white to Gainsboro and the right part is solid. A width of
 			// 401 gives 200 px of gradient and 201 px of solid.
 			Rectangle Rectangle = new Rectangle(0, 0, Panel_Label.Width >> 1, Panel_Label.Height);
+			// A gradient brush cannot be made on an empty rectangle, so tiny sizes skip painting.
+			if (Rectangle.Width <= 0 || Rectangle.Height <= 0)
+				return;
 
 			using (LinearGradientBrush Brush = new LinearGradientBrush(Rectangle, Color.White, Color.Gainsboro, LinearGradientMode.Horizontal))
 				PaintEventArgs.Graphics.FillRectangle(Brush, Rectangle);

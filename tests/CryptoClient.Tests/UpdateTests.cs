@@ -103,6 +103,32 @@ namespace CryptoClient.Tests
     }
 
     [Fact]
+    public void DownloadedFileThatIsNoInstallerIsRefusedAndTheDialogStaysUsable()
+    {
+      File.Move(Path.Combine(folder, "update.exe"), Path.Combine(folder, "update.msi"));
+      try
+      {
+        Serve("9.9.9.9");
+        WithUpdateDialog(dialog =>
+        {
+          Ui.Click(Field<Button>(dialog, "button_Check"));
+          Ui.WaitFor(() => Field<Panel>(dialog, "panel_Update").Visible);
+          string message = Ui.MessageText(() =>
+          {
+            Ui.Click(Field<Button>(dialog, "button_Update"));
+            Ui.WaitFor(() => Field<Button>(dialog, "button_Update").Enabled);
+          });
+          Assert.StartsWith(Resources.Text_InstallUpdateError.Substring(0, Resources.Text_InstallUpdateError.IndexOf('{')), message);
+          Assert.False(dialog.Updating);
+        });
+      }
+      finally
+      {
+        File.Move(Path.Combine(folder, "update.msi"), Path.Combine(folder, "update.exe"));
+      }
+    }
+
+    [Fact]
     public void AutomaticCheckRunsOnlyWhenDue()
     {
       Serve("9.9.9.9");

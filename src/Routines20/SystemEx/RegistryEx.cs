@@ -50,7 +50,7 @@ namespace Routines20.SystemEx
 			// copy all the values from the source root to the destination
 			foreach(string SourceValueName in Source.GetValueNames())
 			{
-				object data = Source.GetValue(SourceValueName);
+				object data = Source.GetValue(SourceValueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
 				RegistryValueKind valueKind = Source.GetValueKind(SourceValueName);
 				Destination.SetValue(SourceValueName, data, valueKind);
 			}
