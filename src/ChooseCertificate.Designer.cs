@@ -43,7 +43,7 @@ namespace CryptoClient
             this.groupBox.Controls.Add(this.certificatesGrid);
             this.groupBox.Location = new System.Drawing.Point(0, 0);
             this.groupBox.Name = "groupBox";
-            this.groupBox.Size = new System.Drawing.Size(400, 200);
+            this.groupBox.Size = new System.Drawing.Size(480, 200);
             this.groupBox.TabIndex = 0;
             this.groupBox.TabStop = true;
             this.groupBox.Text = "Сертификаты, используемые по умолчанию";
@@ -60,7 +60,7 @@ namespace CryptoClient
             this.certificatesGrid.MultiSelect = true;
             this.certificatesGrid.Name = "certificatesGrid";
             this.certificatesGrid.ScrollBars = System.Windows.Forms.ScrollBars.Horizontal;
-            this.certificatesGrid.Size = new System.Drawing.Size(390, 145);
+            this.certificatesGrid.Size = new System.Drawing.Size(470, 145);
             this.certificatesGrid.TabIndex = 0;
             this.certificatesGrid.dataGridView.SelectionChanged += new System.EventHandler(this.dataGridView_SelectionChanged);
             // 
@@ -152,7 +152,7 @@ namespace CryptoClient
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.groupBox);
             this.Name = "ChooseCertificate";
-            this.Size = new System.Drawing.Size(400, 200);
+            this.Size = new System.Drawing.Size(480, 200);
             this.ResumeLayout(false);
 
         }

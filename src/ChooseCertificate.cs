@@ -69,6 +69,7 @@ namespace CryptoClient
                 // refreshed here.
                 EnableButtons();
             }
+            Store.Dispose();
         }
 
         private void button_Remove_Click(object sender, EventArgs e)

@@ -38,6 +38,7 @@ namespace CryptoClient
 			{
 				// Every assignment, even to the same value, reapplies height and image and raises
 				// CollapsedEvent.
+				bool WasCollapsed = m_Collapsed;
 				m_Collapsed = value;
 				if ( m_Collapsed )
 				{
@@ -45,8 +46,10 @@ namespace CryptoClient
 					// the state once the designer's height is known.
 					if ( Created )
 					{
-						// Collapsing twice would save the collapsed height as the expanded one.
-						m_ExpandedHeight = this.Height;
+						// Only a box that was expanded saves its height, so collapsing again (a
+						// new CollapsedHeight) keeps the expanded height.
+						if ( !WasCollapsed )
+							m_ExpandedHeight = this.Height;
 						this.Height = CollapsedHeight;
 					}
 					this.m_Button.Image = Properties.Resources.plus;
@@ -133,11 +136,14 @@ namespace CryptoClient
 			get{return m_CheckBox.Checked;}
 			set
 			{
-				// Ignored when not checkable, keeping such a box always checked.
+				// Ignored when not checkable, keeping such a box always checked. A change runs the
+				// handler through the checkbox's event; the same value reapplies the state.
 				if(Checkable)
 				{
-					m_CheckBox.Checked = value;
-					m_CheckBox_CheckedChanged(null,null);
+					if(m_CheckBox.Checked == value)
+						m_CheckBox_CheckedChanged(null,null);
+					else
+						m_CheckBox.Checked = value;
 				}
 			}
 		}
@@ -170,7 +176,7 @@ namespace CryptoClient
         }
 
 		private bool m_Collapsable = true;
-		[ Browsable(true), EditorBrowsable( EditorBrowsableState.Always ), DefaultValue( 15 ) ]
+		[ Browsable(true), EditorBrowsable( EditorBrowsableState.Always ), DefaultValue( 16 ) ]
 		public int CollapsedHeight
 		{
 			get{return m_CollapsedHeight;}
@@ -214,10 +220,10 @@ namespace CryptoClient
 					// is forced non-collapsable and checked so its children stay enabled, and
 					// hides the checkbox.
 					base.Text = m_CheckBox.Text;
-					// Collapsable must be cleared before Checked is set, since its setter only
-					// stores a value while Checkable is still true.
-					Collapsable = false;
-					Checked = true;
+					// Checkable is already false here, so the fields are set directly: the
+					// Collapsable and Checked setters store nothing while Checkable is false.
+					m_Collapsable = false;
+					m_CheckBox.Checked = true;
 					m_CheckBox.Visible = false;
 				}
 			}
@@ -296,15 +302,16 @@ namespace CryptoClient
 			if(FirstTabControl != null) FirstTabControl.Focus();
 			if(Collapsable)
 			{
-				// Checked shrinks the box to CollapsedHeight after saving the current height;
-				// unchecked restores the saved height. Checking twice in a row would save the
-				// collapsed height as the expanded one.
-				if (m_CheckBox.Checked)
+				// Unchecked shrinks the box to CollapsedHeight after saving the current height, so
+				// the disabled children are hidden; checked restores the saved height of a
+				// collapsed box. A box already collapsed keeps the saved height.
+				if (!m_CheckBox.Checked)
 				{
-					this.m_ExpandedHeight = this.Height;
+					if (this.Height != this.CollapsedHeight)
+						this.m_ExpandedHeight = this.Height;
 					this.Height = this.CollapsedHeight;
 				}
-				else
+				else if (this.Height == this.CollapsedHeight)
 				{
 					this.Height = m_ExpandedHeight;
 				}

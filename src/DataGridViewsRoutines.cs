@@ -2499,6 +2499,7 @@ namespace CryptoClient
                             // empty space to the right of short text return None.
                             Rect = new Rectangle(RectDispaly.X + m_RectText.X, RectDispaly.Y, RectDispaly.Width - m_RectCheckBox.Width, RectDispaly.Height);
                             Rect.Width = TextRenderer.MeasureText(graphics, Convert.ToString(Value), ValueFont, new Size(Rect.Width, Rect.Height), GetTextFormatFlagsFromDataGridViewCellStyle(Style) | TextFormatFlags.WordEllipsis).Width;
+                            ValueFont.Dispose();
                             if (Rect.Contains(ClientPoint))
                             {
                                 graphics.Dispose();

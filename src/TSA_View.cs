@@ -131,6 +131,7 @@ namespace CryptoClient
                 {
 					row.Tag = connectionSettingsUI.ConnectionSettings;
 				}
+				connectionSettingsUI.Dispose();
 			}
 		}
 

@@ -140,6 +140,7 @@ namespace CryptoClient
 			    		row.Tag = new ConnectionSettings( settings.TSA[ chooseTSA.TSA_Name]);
 			    	}
 			    }
+			    chooseTSA.Dispose();
 			}
 
 			if ( e.ColumnIndex == Column_Settings.Index )
@@ -158,6 +159,7 @@ namespace CryptoClient
 			    {
 			    	row.Tag = connectionSettingsUI.ConnectionSettings;
 			    }
+			    connectionSettingsUI.Dispose();
 			}
 		}
 

@@ -58,8 +58,8 @@ namespace CryptoClient
         {
             // The close button, Enter and Escape all return OK; closing from the title bar returns
             // Cancel.
-            TimeStampInfo dialog = new TimeStampInfo(TimeStamp);
-            return dialog.ShowDialog(Owner);
+            using (TimeStampInfo dialog = new TimeStampInfo(TimeStamp))
+                return dialog.ShowDialog(Owner);
         }
         #endregion
 
