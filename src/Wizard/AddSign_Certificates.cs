@@ -161,6 +161,7 @@ namespace CryptoClient.Wizard
                 // Row count and selection have both changed, so refresh the buttons.
                 EnableButtons();
             }
+            certificateStore.Dispose();
         }
 
         private void button_Remove_Click(object sender, EventArgs e)

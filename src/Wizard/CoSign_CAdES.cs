@@ -121,6 +121,7 @@ namespace CryptoClient.Wizard
                 {
                     collapsableGroupBox_CheckBox_CAdES.Tag = connectionSettingsPage.ConnectionSettings;
                 }
+                connectionSettingsPage.Dispose();
             }
         }
 
@@ -140,6 +141,7 @@ namespace CryptoClient.Wizard
                 textBox_CAdES_Address.Text = settings.TSA[page.TSA_Name].Uri;
                 collapsableGroupBox_CheckBox_CAdES.Tag = new ConnectionSettings(settings.TSA[page.TSA_Name]);
             }
+            page.Dispose();
         }
 
         #region Component Designer generated code

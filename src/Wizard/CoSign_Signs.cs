@@ -876,6 +876,7 @@ namespace CryptoClient.Wizard
                             status.ErrorMessage = "";
                             GetSignStatus(row);
                         }
+                        frm.Dispose();
                     }
                     else {
                         // The certificate is known but not yet checked, so it is validated on

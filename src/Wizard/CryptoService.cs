@@ -258,6 +258,7 @@ namespace CryptoClient.Wizard
                         cell.Tag = CS.SelectedCertificates[0];
                     }
                 }
+                CS.Dispose();
             }
         }
 

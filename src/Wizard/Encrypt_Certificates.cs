@@ -305,6 +305,7 @@ namespace CryptoClient.Wizard
 
 				this.EnableButtons();
 			}
+			certificateStore.Dispose();
 		}
 
 		private void AddCertificateFromFile( X509Certificate2 Certificate, string FileName )

@@ -372,6 +372,7 @@ namespace CryptoClient.Wizard
 				this.certificatesGrid.Sort();
 				EnableButtons();
 			}
+			certificateStore.Dispose();
 		}
 
 		private void button_Remove_Click(object sender, EventArgs e)
@@ -467,6 +468,7 @@ namespace CryptoClient.Wizard
 				this.certificatesGrid.Sort();
 				EnableButtons();
 			}
+			certificateStore.Dispose();
 		}
 		
 		/// <summary>
