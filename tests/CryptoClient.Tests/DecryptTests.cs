@@ -47,6 +47,10 @@ namespace CryptoClient.Tests
           Assert.IsType<Decrypt_Certificates>(wizard.Engine.ActivePage);
           Ui.Click(wizard.NextButton);
           Assert.IsType<Decrypt_Proceed>(wizard.Engine.ActivePage);
+          // Back to the certificates and forward again lists the file once.
+          Ui.Click(wizard.PrevButton);
+          Assert.Equal(1, Ui.Find<DataGridView>(wizard.Engine.ActivePage, "dataGridView").Rows.Count);
+          Ui.Click(wizard.NextButton);
           Ui.Click(wizard.NextButton);
           Ui.WaitFor(() => wizard.Engine.ActivePage is Decrypt_Results);
           Assert.Equal(ProceedState.OK, wizard.Engine.Context.Tasks[0].Result.State);
