@@ -163,10 +163,9 @@ namespace CryptoClient.Tests
     [Fact]
     public void FileThatCannotBeReplacedStaysAndTheTaskIsAnError()
     {
-      string folder = TempFolder();
+      string folder = TempFolder(), file = Path.Combine(folder, "act.txt.sig");
       try
       {
-        string file = Path.Combine(folder, "act.txt.sig");
         byte[] signed = SignTwice(true, false);
         File.WriteAllBytes(file, signed);
 
@@ -177,7 +176,7 @@ namespace CryptoClient.Tests
       }
       finally
       {
-        Immutable(Path.Combine(folder, "act.txt.sig"), false);
+        Immutable(file, false);
         Directory.Delete(folder, true);
       }
     }
