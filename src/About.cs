@@ -156,20 +156,20 @@ namespace CryptoClient
 
             // Only the first attribute instance is used. A missing attribute leaves the label
             // empty rather than throwing.
-            Attributes = (Attribute[])Attribute.GetCustomAttributes(Assembly, typeof(AssemblyProductAttribute));
+            Attributes = Attribute.GetCustomAttributes(Assembly, typeof(AssemblyProductAttribute));
             label_AssemblyProduct.Text = Attributes.Length > 0 ? ((AssemblyProductAttribute)(Attributes[0])).Product : "";
 
-            Attributes = (Attribute[])Attribute.GetCustomAttributes(Assembly, typeof(AssemblyCompanyAttribute));
+            Attributes = Attribute.GetCustomAttributes(Assembly, typeof(AssemblyCompanyAttribute));
             label_AssemblyCompany.Text = Attributes.Length > 0 ? ((AssemblyCompanyAttribute)(Attributes[0])).Company : "";
 
-            Attributes = (Attribute[])Attribute.GetCustomAttributes(Assembly, typeof(AssemblyProductAttribute));
+            Attributes = Attribute.GetCustomAttributes(Assembly, typeof(AssemblyProductAttribute));
             label_AssemblyFileVersion.Text = Attributes.Length > 0 ? ((AssemblyProductAttribute)(Attributes[0])).Product : "";
 
             // This is the file version attribute, which can differ from the assembly version.
-            Attributes = (Attribute[])Attribute.GetCustomAttributes(Assembly, typeof(AssemblyFileVersionAttribute));
+            Attributes = Attribute.GetCustomAttributes(Assembly, typeof(AssemblyFileVersionAttribute));
             label_AssemblyFileVersion.Text = Attributes.Length > 0 ? ((AssemblyFileVersionAttribute)(Attributes[0])).Version : "";
                 
-            Attributes = (Attribute[])Attribute.GetCustomAttributes(Assembly, typeof(AssemblyCopyrightAttribute));
+            Attributes = Attribute.GetCustomAttributes(Assembly, typeof(AssemblyCopyrightAttribute));
             label_AssemblyCopyright.Text = Attributes.Length > 0 ? ((AssemblyCopyrightAttribute)(Attributes[0])).Copyright : "";
         }
     }
