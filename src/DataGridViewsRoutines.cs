@@ -761,11 +761,10 @@ namespace CryptoClient
                     
                     if ((paintParts & DataGridViewPaintParts.Border) != 0)
                     {
-                        DataGridViewTextBoxCell_Spanable o = ownerCell;
                         // The owner cell supplies only the left and top edges of the block's
                         // border.
                         DataGridViewAdvancedBorderStyle borderStyle = new DataGridViewAdvancedBorderStyle { Left = advancedBorderStyle.Left, Top = advancedBorderStyle.Top, Right = DataGridViewAdvancedCellBorderStyle.None, Bottom = DataGridViewAdvancedCellBorderStyle.None };
-                        o.PaintBorder(g, clipBounds, cellBounds, cellStyle, borderStyle);
+                        ownerCell.PaintBorder(g, clipBounds, cellBounds, cellStyle, borderStyle);
 
                         // The bottom-right cell of the block supplies the right and bottom edges.
                         // If that cell is another type, this cell draws them instead.
@@ -1415,9 +1414,8 @@ namespace CryptoClient
 
                     if ((paintParts & DataGridViewPaintParts.Border) != 0)
                     {
-                        DataGridViewImageCell_Spanable o = ownerCell;
                         DataGridViewAdvancedBorderStyle borderStyle = new DataGridViewAdvancedBorderStyle { Left = advancedBorderStyle.Left, Top = advancedBorderStyle.Top, Right = DataGridViewAdvancedCellBorderStyle.None, Bottom = DataGridViewAdvancedCellBorderStyle.None };
-                        o.PaintBorder(g, clipBounds, cellBounds, cellStyle, borderStyle);
+                        ownerCell.PaintBorder(g, clipBounds, cellBounds, cellStyle, borderStyle);
 
                         DataGridViewImageCell_Spanable lastCell = DataGridView[columnIndex + columnSpan - 1, rowIndex + rowSpan - 1] as DataGridViewImageCell_Spanable;
                         if (lastCell == null)
