@@ -423,7 +423,7 @@ namespace CryptoClient.Wizard
             label1.Name = "label1";
             label1.Size = new Size(200, 25);
             label1.TabIndex = 4;
-            label1.Text = Resources.label1_Text;
+            label1.Text = Resources.label_FilesProgress_Text;
             label1.TextAlign = ContentAlignment.MiddleRight;
             label_FileProgress.Location = new Point(5, 50);
             label_FileProgress.Name = "label_FileProgress";
