@@ -36,7 +36,7 @@ namespace CryptoClient.Wizard
             this.checkBox_Attached.Name = "checkBox_Attached";
             this.checkBox_Attached.Size = new System.Drawing.Size(this.Width - 10, 25);
             this.checkBox_Attached.TabIndex = 1;
-            this.checkBox_Attached.Text = Resources.Sign_Files_checkBox_Detached_Text;
+            this.checkBox_Attached.Text = Resources.Sign_Files_checkBox_Attached_Text;
             this.checkBox_Attached.UseVisualStyleBackColor = true;
             this.checkBox_Attached.CheckedChanged += new System.EventHandler(this.CheckBox_Attached_CheckedChanged);
 
