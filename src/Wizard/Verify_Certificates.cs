@@ -17,6 +17,7 @@ using CryptoClient.Properties;
 
 using Signature = SPS.Crypto.CMS.Signature;
 using TimeStamp = SPS.Crypto.CMS.TimeStamp;
+using MessageType = SPS.Crypto.CMS.API.CryptProvider.MessageType;
 using X509Certificate2UI = SPS.UI.WinForms.CertificateStore.Viewer.X509Certificate2UI;
 
 namespace CryptoClient.Wizard
@@ -291,7 +292,7 @@ namespace CryptoClient.Wizard
 					cell.ToolTipText = string.Format( Resources.Text_Sign2, cell.Value );
 				}
 				else
-					if ( ( signature.Kind & 0x100u ) == 0x100u )
+					if ( ( signature.Kind & MessageType.TimeStamp ) == MessageType.TimeStamp )
 					{
 						// штамп времени - заполняем колонку частично и устанавливаем задачу на рекурсию при успешной верификации штампа
 						if ( timestamp == null ) throw new Exception( "SetColumn_FileSign(): signature.Kind is TimeStamp but timestamp == null" );
@@ -313,21 +314,21 @@ namespace CryptoClient.Wizard
 						// several subtype bits takes the first match. Example: Kind 0x500 fails
 						// the 0x300 test (0x500 & 0x300 = 0x100) and is shown as a signature
 						// timestamp.
-						if ( ( signature.Kind & 0x300u ) == 0x300u )
+						if ( ( signature.Kind & MessageType.TimeStampMessage ) == MessageType.TimeStampMessage )
 						{
 							cell.Image = Resources.MessageTimeStamp;
 							cell.ToolTipText = string.Format( Resources.Text_MessageTimeStamp, cell.Value );
 						}
 						else
 						{
-							if ( ( signature.Kind & 0x500u ) == 0x500u )
+							if ( ( signature.Kind & MessageType.TimeStampSignature ) == MessageType.TimeStampSignature )
 							{
 								cell.Image = Resources.SignatureTimeStamp;
 								cell.ToolTipText = string.Format( Resources.Text_SignatureTimeStamp, cell.Value );
 							}
 							else
 							{
-								if ( ( signature.Kind & 0x900u ) == 0x900u )
+								if ( ( signature.Kind & MessageType.TimeStampCAdESSignature ) == MessageType.TimeStampCAdESSignature )
 								{
 									cell.Image = Resources.CAdESTimeStamp;
 									cell.ToolTipText = string.Format( Resources.Text_CAdESTimeStamp, cell.Value );
@@ -340,7 +341,7 @@ namespace CryptoClient.Wizard
 						}
 					}
 					else
-						if ( ( signature.Kind & 0x1000u ) == 0x1000u )
+						if ( ( signature.Kind & MessageType.CounterSignature ) == MessageType.CounterSignature )
 						{
 							// встречная подпись - заполняем колонку сразу же достоверными данными
 							if ( timestamp != null ) throw new Exception( "SetColumn_FileSign(): signature.Kind is CounterSignarure but timestamp != null" );
