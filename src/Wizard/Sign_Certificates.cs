@@ -353,7 +353,7 @@ namespace CryptoClient.Wizard
 			if (isTokenGostModel.HasValue && isTokenGostModel.Value)
 				return;
 			
-			CertificateStore certificateStore = new CertificateStore(CertificateStore.StoreType.Personal, true, true, (List<X509IssuerSerial>)null, certificatesGrid.Certificates);
+			CertificateStore certificateStore = new CertificateStore(CertificateStore.StoreType.Personal, true, true, null, certificatesGrid.Certificates);
 			
 			if (certificateStore.ShowDialog() == DialogResult.OK)
 			{

@@ -38,7 +38,7 @@ namespace CryptoClient.Wizard
       // Column_Detached
       this.Column_Detached.DefaultCellStyle.BackColor = Color.FromKnownColor(KnownColor.Control);
       this.Column_Detached.HeaderImage = Resources.sc_PapaerClip;
-      this.Column_Detached.Image = (Image)Resources.EmptyIcon;
+      this.Column_Detached.Image = Resources.EmptyIcon;
       this.Column_Detached.MinimumWidth = 25;
       this.Column_Detached.Name = "Column_Detached";
       this.Column_Detached.ReadOnly = true;
@@ -283,7 +283,7 @@ namespace CryptoClient.Wizard
       // Column_Detached
       this.Column_Detached.DefaultCellStyle.BackColor = Color.FromKnownColor(KnownColor.Control);
       this.Column_Detached.HeaderImage = Resources.sc_PapaerClip;
-      this.Column_Detached.Image = (Image)Resources.EmptyIcon;
+      this.Column_Detached.Image = Resources.EmptyIcon;
       this.Column_Detached.MinimumWidth = 25;
       this.Column_Detached.Name = "Column_Detached";
       this.Column_Detached.ReadOnly = true;
