@@ -344,7 +344,7 @@ namespace CryptoClient.Wizard
           int taskState = 0; // OK
           foreach (Signature rootSignature in task.Signatures)
           {
-            int t = GetTaskState1(task, rootSignature);
+            int t = GetTaskState(task, rootSignature);
             if (t == 1 && taskState == 0)
               taskState = 1; // warning
             else if (t == 2)
@@ -396,7 +396,7 @@ namespace CryptoClient.Wizard
     /// Return task state for sign in/sign out case
     /// </summary>
     /// <returns>0 - ok, 1 - warning (certificate is not verified, error with revocation, no revocation at all), 2 - error (can not get certificate, wrong signature data)</returns>
-    private int GetTaskState1(FileData_Verify Task, Signature Signature)
+    private int GetTaskState(FileData_Verify Task, Signature Signature)
     {
       if (Task == null || Signature == null)
         throw new ArgumentNullException();
@@ -415,7 +415,7 @@ namespace CryptoClient.Wizard
         // Проверяем inner signatures
         foreach (Signature child in Signature.InnerSignatures)
         {
-          int t = GetTaskState1(Task, child);
+          int t = GetTaskState(Task, child);
           switch (t)
           {
           case 0: // ok
@@ -443,7 +443,7 @@ namespace CryptoClient.Wizard
           // Проверяем inner signatures
           foreach (Signature child in Signature.InnerSignatures)
           {
-            int t = GetTaskState1(Task, child);
+            int t = GetTaskState(Task, child);
             switch (t)
             {
             case 0:

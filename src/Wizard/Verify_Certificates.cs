@@ -243,11 +243,11 @@ namespace CryptoClient.Wizard
 			// Inner signatures are appended right after this row and loaded recursively before the
 			// next sibling. This keeps the whole subtree under its task row, which
 			// FindTaskForSignatureRow depends on.
-			foreach ( Signature signature2 in signature.InnerSignatures )
+			foreach ( Signature innerSignature in signature.InnerSignatures )
 			{
 				int signRowIndex = dataGridView.Rows.Add( );
 				DataGridViewRow signRow = dataGridView.Rows[signRowIndex];
-				signRow.Tag = signature2; // подпись верификации, расстановка здесь верна - элементы массива расположены в порядке снизу вверх
+				signRow.Tag = innerSignature; // подпись верификации, расстановка здесь верна - элементы массива расположены в порядке снизу вверх
 
 				// заполняем строку подписи
 				LoadSignature( signRow );
@@ -456,16 +456,16 @@ namespace CryptoClient.Wizard
 				}
 
 				// проверяем сертификат
-				string errorMessage2;
+				string validationErrorMessage;
 				// Chain validation runs even when the TSA check failed, so every reason is
 				// collected.
-				if ( !CryptoRoutines.ValidateCertificate( signatureStatus.Certificate, task.Certificates, out errorMessage2 ) )
+				if ( !CryptoRoutines.ValidateCertificate( signatureStatus.Certificate, task.Certificates, out validationErrorMessage ) )
 				{
 					signatureStatus.CertificateStatus = CryptoRoutines.Status.Error;
 					if ( errorMessage == "" )
-						errorMessage = errorMessage2;
+						errorMessage = validationErrorMessage;
 					else
-						errorMessage = errorMessage + "\r\n" + errorMessage2;
+						errorMessage = errorMessage + "\r\n" + validationErrorMessage;
 				}
 
 				// и устанавливаем ошибку
