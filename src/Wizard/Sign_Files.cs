@@ -185,12 +185,12 @@ namespace CryptoClient.Wizard
                     return new FilesGrid.CellText(true, String.Format(Resources.Text_FileExists, Default));
                 return new FilesGrid.CellText(false, Default);
             }
-            string InputPath = Row.Cells["Column_OutputFile"].Value as string;
+            string OutputPath = Row.Cells["Column_OutputFile"].Value as string;
             // An empty cell, or one holding just the input file's folder, falls back to the
             // default name beside the input file.
-            if (string.IsNullOrEmpty(InputPath) || (InputPath == FileRoutines.GetFilePath(InputFile)))
+            if (string.IsNullOrEmpty(OutputPath) || (OutputPath == FileRoutines.GetFilePath(InputFile)))
                 return GetOutputFile(InputFile, FileNameOnly, null);
-			return new FilesGrid.CellText(false, InputPath);
+			return new FilesGrid.CellText(false, OutputPath);
         }
 
         private void SetupOutputFileDialog(FileDialog FileDialog, DataGridViewRow Row)
