@@ -55,7 +55,7 @@ namespace CryptoClient.Wizard
             foreach (FileData_AddSign Task in Context.Tasks)
                 filesGrid.AddFile(Task.ID, Task.InputFile, Task.InputFileSize, new CryptoClient.Wizard.FilesGrid.CellText(false, Task.OutputFile));
 
-            сertificatesGrid.Certificates = FileData_AddSign.Certificates;
+            certificatesGrid.Certificates = FileData_AddSign.Certificates;
 
             Settings.Trace(string.Format("[{0}] < [{1}] - ", MethodBase.GetCurrentMethod().DeclaringType.ToString(), MethodBase.GetCurrentMethod().ToString()));
         }

@@ -49,7 +49,7 @@ namespace CryptoClient.Wizard
         private Label label_File;
         protected GroupBox groupBox_Files;
         protected GroupBox groupBox_Certificates;
-        public CertificatesGrid сertificatesGrid;
+        public CertificatesGrid certificatesGrid;
         public CryptoClient.Wizard.FilesGrid filesGrid;
         /// <summary>
         /// Starts signalled; it is reset only while a confirmation dialog is shown.
@@ -103,7 +103,7 @@ namespace CryptoClient.Wizard
             Context.Wizard.NextButton.Enabled = true;
             LoadTasks();
             filesGrid.Sort(filesGrid.Column_InputFile, ListSortDirection.Ascending);
-            сertificatesGrid.Sort("Column_Subject", ListSortDirection.Ascending);
+            certificatesGrid.Sort("Column_Subject", ListSortDirection.Ascending);
             Settings.Trace(string.Format("[{0}] < [{1}] - ", MethodBase.GetCurrentMethod().DeclaringType.ToString(), MethodBase.GetCurrentMethod().ToString()));
         }
 
@@ -300,7 +300,7 @@ namespace CryptoClient.Wizard
             groupBox_Files = new GroupBox();
             filesGrid = new CryptoClient.Wizard.FilesGrid();
             groupBox_Certificates = new GroupBox();
-            сertificatesGrid = new CertificatesGrid();
+            certificatesGrid = new CertificatesGrid();
             groupBox_Progress = new GroupBox();
             button_Pass = new Button();
             button_Abort = new Button();
@@ -359,7 +359,7 @@ namespace CryptoClient.Wizard
             filesGrid.ShowRowErrors = false;
             filesGrid.Size = new Size(574, 141);
             filesGrid.TabIndex = 0;
-            groupBox_Certificates.Controls.Add(сertificatesGrid);
+            groupBox_Certificates.Controls.Add(certificatesGrid);
             groupBox_Certificates.Dock = DockStyle.Fill;
             groupBox_Certificates.Location = new Point(3, 175);
             groupBox_Certificates.Name = "groupBox_Certificates";
@@ -367,15 +367,15 @@ namespace CryptoClient.Wizard
             groupBox_Certificates.TabIndex = 1;
             groupBox_Certificates.TabStop = false;
             groupBox_Certificates.Text = Resources.Text_ChosenCertificates;
-            ((Control)сertificatesGrid).Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            сertificatesGrid.DataGridView_BackgroundColor = SystemColors.Control;
-            сertificatesGrid.DataGridView_DefaultCellStyle_BackColor = SystemColors.Control;
-            ((Control)сertificatesGrid).Location = new Point(5, 20);
-            сertificatesGrid.MultiSelect = false;
-            ((Control)сertificatesGrid).Name = "сertificatesGrid";
-            сertificatesGrid.ScrollBars = ScrollBars.Both;
-            ((Control)сertificatesGrid).Size = new Size(574, 141);
-            ((Control)сertificatesGrid).TabIndex = 0;
+            ((Control)certificatesGrid).Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            certificatesGrid.DataGridView_BackgroundColor = SystemColors.Control;
+            certificatesGrid.DataGridView_DefaultCellStyle_BackColor = SystemColors.Control;
+            ((Control)certificatesGrid).Location = new Point(5, 20);
+            certificatesGrid.MultiSelect = false;
+            ((Control)certificatesGrid).Name = "certificatesGrid";
+            certificatesGrid.ScrollBars = ScrollBars.Both;
+            ((Control)certificatesGrid).Size = new Size(574, 141);
+            ((Control)certificatesGrid).TabIndex = 0;
             groupBox_Progress.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             groupBox_Progress.Controls.Add(button_Pass);
             groupBox_Progress.Controls.Add(button_Abort);

@@ -64,7 +64,7 @@ namespace CryptoClient.Wizard {
 			foreach (FileData_CoSign Task in Context.Tasks) {
 				filesGrid.AddFile(Task.ID, Task.InputFile, Task.InputFileSize, new FilesGrid.CellText(false, Task.OutputFile));
 			}
-			сertificatesGrid.Certificates = FileData_CoSign.CoSignCertificates;
+			certificatesGrid.Certificates = FileData_CoSign.CoSignCertificates;
 
 			Settings.Trace("[" + MethodBase.GetCurrentMethod().DeclaringType.ToString() + "] < [" + MethodBase.GetCurrentMethod().ToString() + "] - "); //TRACE
 		}

@@ -31,7 +31,7 @@ namespace CryptoClient.Wizard
 			}
 
 			// Shows the list accepted on the certificates page.
-			this.сertificatesGrid.Certificates = FileData_Encrypt.Certificates;
+			this.certificatesGrid.Certificates = FileData_Encrypt.Certificates;
 
 			CryptoClient.Settings.Trace(
 				string.Format(

@@ -52,7 +52,7 @@ namespace CryptoClient.Wizard
       foreach (FileData_Sign file in Context.Tasks)
         filesGrid.AddFile(file.ID, file.InputFile, new FilesGrid.CellText(false, file.OutputFile));
 
-      сertificatesGrid.Certificates = FileData_Sign.Certificates;
+      certificatesGrid.Certificates = FileData_Sign.Certificates;
 
       Settings.Trace(string.Format("[{0}] < [{1}] - ", MethodInfo.GetCurrentMethod().DeclaringType.ToString(), MethodInfo.GetCurrentMethod().ToString()));
     }
