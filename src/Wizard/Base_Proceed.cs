@@ -43,7 +43,7 @@ namespace CryptoClient.Wizard
         protected Button button_Abort;
         private ProgressBar progressBar_Files;
         private ProgressBar progressBar_File;
-        private Label label1;
+        private Label label_FilesProgress;
         private Label label_FileProgress;
         protected Label label_FileName;
         private Label label_File;
@@ -306,7 +306,7 @@ namespace CryptoClient.Wizard
             button_Abort = new Button();
             progressBar_Files = new ProgressBar();
             progressBar_File = new ProgressBar();
-            label1 = new Label();
+            label_FilesProgress = new Label();
             label_FileProgress = new Label();
             label_FileName = new Label();
             label_File = new Label();
@@ -381,7 +381,7 @@ namespace CryptoClient.Wizard
             groupBox_Progress.Controls.Add(button_Abort);
             groupBox_Progress.Controls.Add(progressBar_Files);
             groupBox_Progress.Controls.Add(progressBar_File);
-            groupBox_Progress.Controls.Add(label1);
+            groupBox_Progress.Controls.Add(label_FilesProgress);
             groupBox_Progress.Controls.Add(label_FileProgress);
             groupBox_Progress.Controls.Add(label_FileName);
             groupBox_Progress.Controls.Add(label_File);
@@ -419,12 +419,12 @@ namespace CryptoClient.Wizard
             progressBar_File.Name = "progressBar_File";
             progressBar_File.Size = new Size(374, 15);
             progressBar_File.TabIndex = 3;
-            label1.Location = new Point(5, 80);
-            label1.Name = "label1";
-            label1.Size = new Size(200, 25);
-            label1.TabIndex = 4;
-            label1.Text = Resources.label_FilesProgress_Text;
-            label1.TextAlign = ContentAlignment.MiddleRight;
+            label_FilesProgress.Location = new Point(5, 80);
+            label_FilesProgress.Name = "label_FilesProgress";
+            label_FilesProgress.Size = new Size(200, 25);
+            label_FilesProgress.TabIndex = 4;
+            label_FilesProgress.Text = Resources.label_FilesProgress_Text;
+            label_FilesProgress.TextAlign = ContentAlignment.MiddleRight;
             label_FileProgress.Location = new Point(5, 50);
             label_FileProgress.Name = "label_FileProgress";
             label_FileProgress.Size = new Size(200, 25);
