@@ -68,7 +68,7 @@ namespace CryptoClient.Wizard
                 // Holding the event reset makes the worker's progress calls wait until the close
                 // question is answered, so they never read the flags halfway through the change.
                 ConfirmDialog.Reset();
-                bool result = SPS.Utility.WinForms.MessageBox.YesNo((IWin32Window)this, (string)UIStrings.QCloseWizard, true);
+                bool result = SPS.Utility.WinForms.MessageBox.YesNo(this, UIStrings.QCloseWizard, true);
                 if (result)
                 {
                     // Setting all three flags makes the worker stop at its next progress call and
@@ -367,15 +367,15 @@ namespace CryptoClient.Wizard
             groupBox_Certificates.TabIndex = 1;
             groupBox_Certificates.TabStop = false;
             groupBox_Certificates.Text = Resources.Text_ChosenCertificates;
-            ((Control)certificatesGrid).Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            certificatesGrid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             certificatesGrid.DataGridView_BackgroundColor = SystemColors.Control;
             certificatesGrid.DataGridView_DefaultCellStyle_BackColor = SystemColors.Control;
-            ((Control)certificatesGrid).Location = new Point(5, 20);
+            certificatesGrid.Location = new Point(5, 20);
             certificatesGrid.MultiSelect = false;
-            ((Control)certificatesGrid).Name = "certificatesGrid";
+            certificatesGrid.Name = "certificatesGrid";
             certificatesGrid.ScrollBars = ScrollBars.Both;
-            ((Control)certificatesGrid).Size = new Size(574, 141);
-            ((Control)certificatesGrid).TabIndex = 0;
+            certificatesGrid.Size = new Size(574, 141);
+            certificatesGrid.TabIndex = 0;
             groupBox_Progress.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             groupBox_Progress.Controls.Add(button_Pass);
             groupBox_Progress.Controls.Add(button_Abort);

@@ -212,7 +212,7 @@ namespace CryptoClient.Wizard
 
             for (int i = 0; i < Context.Tasks.Count; ++i)
             {
-                task = (FileData_CoSign)Context.Tasks[i];
+                task = Context.Tasks[i];
 
                 if (task.ID == FileEntry.ID)
                 {

@@ -276,7 +276,7 @@ namespace CryptoClient.Wizard {
 				throw new Exception(Properties.Resources.TaskIsNull);
 			}
 
-			FileEntry.Row.Cells["Column_Detached"].Value = Task.Detached ? (Bitmap)Properties.Resources.EmptyIcon : Properties.Resources.sc_PapaerClip;
+			FileEntry.Row.Cells["Column_Detached"].Value = Task.Detached ? Properties.Resources.EmptyIcon : Properties.Resources.sc_PapaerClip;
 			FileEntry.Row.Cells["Column_Detached"].ToolTipText = Task.Detached ? Properties.Resources.Verify_Files_Detached_ToolTipText : Properties.Resources.Verify_Files_Attached_ToolTipText;
 			// The tag holds the flag used by Column_Detached_SortCompare to sort the image column.
 			FileEntry.Row.Cells["Column_Detached"].Tag = Task.Detached;

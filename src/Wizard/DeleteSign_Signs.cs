@@ -302,7 +302,7 @@ namespace CryptoClient.Wizard
                 // A Kind with no bits set above the lowest byte is a plain signature. The
                 // timestamp test comes before the countersignature test, so a Kind carrying both
                 // flags is shown as a timestamp.
-                if (((uint)signature.Kind & 0xFFFFFF00u) == 0)
+                if ((signature.Kind & 0xFFFFFF00u) == 0)
                 {
                     if (timestamp != null)
                         throw new Exception("SetColumn_FileSign(): signature.Kind is Signarure but timestamp != null");
