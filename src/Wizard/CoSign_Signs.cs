@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using SPS.Crypto;
+using static SPS.Crypto.CMS.API;
 using System.Security.Cryptography.Xml;
 using SPS.UI.WinForms.CertificateStore;
 using Signature = SPS.Crypto.CMS.Signature;
@@ -351,7 +352,7 @@ namespace CryptoClient.Wizard
 
                 // Bit 0x100 marks a timestamp. It is tested before 0x1000, so a Kind with both
                 // bits counts as a timestamp.
-                if( (signature.Kind & 0x100) == 0x100 )
+                if( (signature.Kind & CryptProvider.MessageType.TimeStamp) == CryptProvider.MessageType.TimeStamp )
                 {//TimeStamp
                     if( timeStamp == null )
                     {
@@ -369,17 +370,17 @@ namespace CryptoClient.Wizard
                     // Subtypes are tested in this order: 0x200, then 0x400, then 0x800, each
                     // together with 0x100. For example, 0x500 fails 0x300 (0x500 & 0x300 = 0x100)
                     // and matches 0x500.
-                    if( (signature.Kind & 0x300) == 0x300 )
+                    if( (signature.Kind & CryptProvider.MessageType.TimeStampMessage) == CryptProvider.MessageType.TimeStampMessage )
                     {//MessageTimeStamp
                         cell.Image = Properties.Resources.MessageTimeStamp;
                         cell.ToolTipText = string.Format(Properties.Resources.Text_MessageTimeStamp, cell.Value);
                     }
-                    else if( (signature.Kind & 0x500) == 0x500 )
+                    else if( (signature.Kind & CryptProvider.MessageType.TimeStampSignature) == CryptProvider.MessageType.TimeStampSignature )
                     {//SignatureTimeStamp
                         cell.Image = Properties.Resources.SignatureTimeStamp;
                         cell.ToolTipText = string.Format(Properties.Resources.Text_SignatureTimeStamp, cell.Value);
                     }
-                    else if( (signature.Kind & 0x900) == 0x900 )
+                    else if( (signature.Kind & CryptProvider.MessageType.TimeStampCAdESSignature) == CryptProvider.MessageType.TimeStampCAdESSignature )
                     {//CAdESTimeStamp
                         cell.Image = Properties.Resources.CAdESTimeStamp;
                         cell.ToolTipText = string.Format(Properties.Resources.Text_CAdESTimeStamp, cell.Value);
@@ -392,7 +393,7 @@ namespace CryptoClient.Wizard
                     return;
                 }
 
-                if( (signature.Kind & 0x1000) == 0x1000 )
+                if( (signature.Kind & CryptProvider.MessageType.CounterSignature) == CryptProvider.MessageType.CounterSignature )
                 {//CounterSignature
                     if( timeStamp != null )
                     {
