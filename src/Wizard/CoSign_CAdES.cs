@@ -96,12 +96,12 @@ namespace CryptoClient.Wizard
                 return;
             }
 
-            string errText;
-            if (NetRoutines.IsUriValid(textBox_CAdES_Address.Text, out errText, false))
+            string address;
+            if (NetRoutines.IsUriValid(textBox_CAdES_Address.Text, out address, false))
             {
                 // On success the out value replaces the typed text, and fresh settings are built
                 // from it, dropping any options set earlier in the settings dialog.
-                textBox_CAdES_Address.Text = errText;
+                textBox_CAdES_Address.Text = address;
                 collapsableGroupBox_CheckBox_CAdES.Tag = new ConnectionSettings(textBox_CAdES_Address.Text);
             }
             else

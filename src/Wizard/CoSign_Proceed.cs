@@ -111,18 +111,18 @@ namespace CryptoClient.Wizard {
 		protected override bool DoUpdateTaskProgress(FileData Task) {
 			Settings.Trace("[" + MethodBase.GetCurrentMethod().DeclaringType.ToString() + "] > [" + MethodBase.GetCurrentMethod().ToString() + "] - "); //TRACE
 
-			FileData_CoSign Task2 = Task as FileData_CoSign;
+			FileData_CoSign CoSignTask = Task as FileData_CoSign;
 			// The previous file's weight is added before the current one is set, so AllFilesDone
 			// lags one file behind and the current file's progress fills the gap.
 			AllFilesDone += CurrentFileLength;
-			if (Task2 != null) {
-				if (Task2.Detached || (FileData_CoSign.CAdES_ConnectionSettings == null && FileData_CoSign.MessageTimestamp_TSA == null && FileData_CoSign.SignatureTimestamp_TSA == null)) {
-					CurrentFileLength = Task2.InputFileSize;
+			if (CoSignTask != null) {
+				if (CoSignTask.Detached || (FileData_CoSign.CAdES_ConnectionSettings == null && FileData_CoSign.MessageTimestamp_TSA == null && FileData_CoSign.SignatureTimestamp_TSA == null)) {
+					CurrentFileLength = CoSignTask.InputFileSize;
 				} else {
-					CurrentFileLength = 2 * Task2.InputFileSize;
+					CurrentFileLength = 2 * CoSignTask.InputFileSize;
 				}
 				
-				label_FileName.Text = Task2.InputFile;
+				label_FileName.Text = CoSignTask.InputFile;
 			} else {
 				CurrentFileLength = Task.InputFileSize;
 				label_FileName.Text = Task.InputFile;

@@ -12,21 +12,21 @@ namespace CryptoClient.Wizard {
 
 		#region Base_Pager_Results.Override
 		protected override void LoadTask(FileData Task, DataGridViewRow Row) {
-			FileData_CoSign Task2 = Task as FileData_CoSign;
+			FileData_CoSign CoSignTask = Task as FileData_CoSign;
 			// Both arguments are required; a task of another FileData type is rejected the same
 			// way as null.
-			if (Task2 == null || Row == null) {
+			if (CoSignTask == null || Row == null) {
 				throw new ArgumentNullException("task == null || Row == null");
 			}
 
-			if (Task2.Detached) {
+			if (CoSignTask.Detached) {
 				Row.Cells["Column_Detached"].Value = Properties.Resources.EmptyIcon;
 				Row.Cells["Column_Detached"].ToolTipText = Properties.Resources.Verify_Files_Detached_ToolTipText;
 			} else {
 				Row.Cells["Column_Detached"].Value = Properties.Resources.sc_PapaerClip;
 				Row.Cells["Column_Detached"].ToolTipText = Properties.Resources.Verify_Files_Attached_ToolTipText;
 			}
-			Row.Cells["Column_Detached"].Tag = Task2.Detached;
+			Row.Cells["Column_Detached"].Tag = CoSignTask.Detached;
 		}
 
 		protected override void LoadTasks() {

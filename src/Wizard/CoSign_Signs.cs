@@ -839,19 +839,19 @@ namespace CryptoClient.Wizard
                         List<X509IssuerSerial> issuerSerials = new List<X509IssuerSerial>(1);
                         issuerSerials.Add(signature.IssuerSerial);
 
-                        X509Certificate2Collection mousetrap;
+                        X509Certificate2Collection initialSelection;
                         if( status.Certificate == null )
                         {
-                            mousetrap = new X509Certificate2Collection();
+                            initialSelection = new X509Certificate2Collection();
                         }
                         else
                         {
-                            mousetrap = new X509Certificate2Collection(status.Certificate);
+                            initialSelection = new X509Certificate2Collection(status.Certificate);
                         }
 
                         CertificateStore.StoreType stores = CertificateStore.StoreType.SearchInTasks
                                                            | CertificateStore.StoreType.SearchInAllStores;
-                        CertificateStore frm = new CertificateStore(stores, false, true, issuerSerials, mousetrap);
+                        CertificateStore frm = new CertificateStore(stores, false, true, issuerSerials, initialSelection);
                         // The choice counts only when exactly one certificate is selected.
                         if( frm.ShowDialog() == DialogResult.OK && frm.SelectedCertificates.Count == 1 )
                         {
@@ -919,8 +919,8 @@ namespace CryptoClient.Wizard
         private void button_CheckAll_Click(object sender, EventArgs e)
         {
             foreach( DataGridViewRow row in dataGridView.Rows ) {
-                Signature status = row.Tag as Signature;
-                if( status != null ) {
+                Signature signature = row.Tag as Signature;
+                if( signature != null ) {
                     GetCertificateStatus(row);
                 }
             }

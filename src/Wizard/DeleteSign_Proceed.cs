@@ -132,8 +132,8 @@ namespace CryptoClient.Wizard
 
                 // Worker thread, so the UI stays responsive. Pass and Abort are cleared first so
                 // flags from an earlier run are not seen.
-                Thread Proceedhread = new Thread(new ThreadStart(this.DoProceed));
-                Proceedhread.Start();
+                Thread ProceedThread = new Thread(new ThreadStart(this.DoProceed));
+                ProceedThread.Start();
             }
 
             Settings.Trace(string.Format("[{0}] < [{1}] - ", MethodBase.GetCurrentMethod().DeclaringType.ToString(), MethodBase.GetCurrentMethod().ToString()));

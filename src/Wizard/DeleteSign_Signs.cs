@@ -672,48 +672,48 @@ namespace CryptoClient.Wizard
 
                 // Info text is the signature error followed by the certificate error. Either part
                 // is empty when its status is None or OK.
-                string str1;
+                string info_SignatureStatus;
                 switch (status.Status)
                 {
                     case CryptoRoutines.Status.None:
-                        str1 = "";
+                        info_SignatureStatus = "";
                         break;
                     case CryptoRoutines.Status.Error:
                         TimeStamp timestamp = signature as TimeStamp;
                         if (timestamp == null)
-                            str1 = String.Format(Resources.Text_SignatureVerifyError, status.ErrorMessage);
+                            info_SignatureStatus = String.Format(Resources.Text_SignatureVerifyError, status.ErrorMessage);
                         else
-                            str1 = String.Format(Resources.Text_TimeStampCheckError, status.ErrorMessage);
+                            info_SignatureStatus = String.Format(Resources.Text_TimeStampCheckError, status.ErrorMessage);
                         break;
                     case CryptoRoutines.Status.OK:
-                        str1 = "";
+                        info_SignatureStatus = "";
                         break;
                     default:
                         throw new NotSupportedException();
 
                 }
 
-                string str2;
+                string info_CertificateStatus;
                 if (status.Certificate == null)
-                    str2 = String.Format(Resources.Text_CertificateNotFound);
+                    info_CertificateStatus = String.Format(Resources.Text_CertificateNotFound);
                 else
                     switch (status.CertificateStatus)
                     {
                         case CryptoRoutines.Status.None:
-                            str2 = "";
+                            info_CertificateStatus = "";
                             break;
                         case CryptoRoutines.Status.Error:
-                            str2 = String.Format(Resources.Text_CertificateCheck_Error, status.CertificateErrorMessage);
+                            info_CertificateStatus = String.Format(Resources.Text_CertificateCheck_Error, status.CertificateErrorMessage);
                             break;
                         case CryptoRoutines.Status.OK:
-                            str2 = "";
+                            info_CertificateStatus = "";
                             break;
                         default:
                             throw new NotSupportedException();
 
                     }
 
-                textBox_Info.Text = String.Format("{0}{1}", str1, str2);
+                textBox_Info.Text = String.Format("{0}{1}", info_SignatureStatus, info_CertificateStatus);
             }
         }
 
