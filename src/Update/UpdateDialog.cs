@@ -42,7 +42,7 @@ namespace CryptoClient.Update
         private RadioButton radioButton_Month;
         private RadioButton radioButton_Week;
         private RadioButton radioButton_Day;
-        private CheckBox checkBox;
+        private CheckBox checkBox_AutoUpdate;
         #endregion
 
         public UpdateDialog(UpdateInfo UpdateInfo)
@@ -79,28 +79,28 @@ namespace CryptoClient.Update
             switch (Settings.Load().AutoUpdate)
             {
                 case Settings.AutoUpdateMode.Off:
-                    checkBox.Checked = false;
+                    checkBox_AutoUpdate.Checked = false;
                     radioButton_Day.Enabled = false;
                     radioButton_Week.Enabled = false;
                     radioButton_Month.Enabled = false;
                     break;
                 case Settings.AutoUpdateMode.EveryDay:
-                    checkBox.Checked = true;
+                    checkBox_AutoUpdate.Checked = true;
                     radioButton_Day.Checked = true;
                     break;
                 case Settings.AutoUpdateMode.EveryWeek:
-                    checkBox.Checked = true;
+                    checkBox_AutoUpdate.Checked = true;
                     radioButton_Week.Checked = true;
                     break;
                 case Settings.AutoUpdateMode.EveryMonth:
-                    checkBox.Checked = true;
+                    checkBox_AutoUpdate.Checked = true;
                     radioButton_Month.Checked = true;
                     break;
                 default:
                     throw new NotSupportedException("Not supported Settings.AutoUpdateMode");
             }
 
-            AutoUpdate_Changed(checkBox, new EventArgs());
+            AutoUpdate_Changed(checkBox_AutoUpdate, new EventArgs());
 
             if (m_AutoUpdate)
                 SoftwareUpdateService_GetUpdateInfoCallback(UpdateInfo);
@@ -119,7 +119,7 @@ namespace CryptoClient.Update
             if (!Created)
                 return;
 
-            if (checkBox.Checked)
+            if (checkBox_AutoUpdate.Checked)
             {
                 radioButton_Day.Enabled = true;
                 radioButton_Week.Enabled = true;
@@ -336,7 +336,7 @@ namespace CryptoClient.Update
             this.radioButton_Month = new RadioButton();
             this.radioButton_Week = new RadioButton();
             this.radioButton_Day = new RadioButton();
-            this.checkBox = new CheckBox();
+            this.checkBox_AutoUpdate = new CheckBox();
             this.groupBox_Action.SuspendLayout();
             this.panel_Update.SuspendLayout();
             this.panel_Checking.SuspendLayout();
@@ -494,7 +494,7 @@ namespace CryptoClient.Update
             this.collapsableGroupBox_Settings.Controls.Add(this.radioButton_Month);
             this.collapsableGroupBox_Settings.Controls.Add(this.radioButton_Week);
             this.collapsableGroupBox_Settings.Controls.Add(this.radioButton_Day);
-            this.collapsableGroupBox_Settings.Controls.Add(this.checkBox);
+            this.collapsableGroupBox_Settings.Controls.Add(this.checkBox_AutoUpdate);
             this.collapsableGroupBox_Settings.Location = new Point(5, 320);
             this.collapsableGroupBox_Settings.Name = "collapsableGroupBox_Settings";
             this.collapsableGroupBox_Settings.Size = new Size(290, 115);
@@ -539,16 +539,16 @@ namespace CryptoClient.Update
             this.radioButton_Day.UseVisualStyleBackColor = true;
             this.radioButton_Day.Click += new EventHandler(this.AutoUpdate_Changed);
             // 
-            // checkBox
+            // checkBox_AutoUpdate
             // 
-            this.checkBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.checkBox.Location = new Point(5, 15);
-            this.checkBox.Name = "checkBox";
-            this.checkBox.Size = new Size(280, 20);
-            this.checkBox.TabIndex = 0;
-            this.checkBox.Text = Resources.Text_AutoCheckForUpdates;
-            this.checkBox.UseVisualStyleBackColor = true;
-            this.checkBox.Click += new EventHandler(this.AutoUpdate_Changed);
+            this.checkBox_AutoUpdate.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            this.checkBox_AutoUpdate.Location = new Point(5, 15);
+            this.checkBox_AutoUpdate.Name = "checkBox_AutoUpdate";
+            this.checkBox_AutoUpdate.Size = new Size(280, 20);
+            this.checkBox_AutoUpdate.TabIndex = 0;
+            this.checkBox_AutoUpdate.Text = Resources.Text_AutoCheckForUpdates;
+            this.checkBox_AutoUpdate.UseVisualStyleBackColor = true;
+            this.checkBox_AutoUpdate.Click += new EventHandler(this.AutoUpdate_Changed);
             // 
             // UpdateDialog
             // 
