@@ -76,12 +76,12 @@ namespace CryptoClient.Tests
         wizard.Show();
         try
         {
-          Ui.Find<FilesGrid>((Control)wizard.Engine.ActivePage, "filesGrid").AddFiles(new[] { file });
+          Ui.Find<FilesGrid>(wizard.Engine.ActivePage, "filesGrid").AddFiles(new[] { file });
           Ui.Click(wizard.NextButton);
           Assert.IsType<CoSign_Analysis>(wizard.Engine.ActivePage);
           Ui.Click(wizard.NextButton);
           Ui.WaitFor(() => wizard.Engine.ActivePage is CoSign_Signs);
-          DataGridView tree = Ui.Find<DataGridView>((Control)wizard.Engine.ActivePage, "dataGridView");
+          DataGridView tree = Ui.Find<DataGridView>(wizard.Engine.ActivePage, "dataGridView");
           onSigns(wizard, tree);
           // Back from the certificates page lists the files and signatures once.
           int rows = tree.Rows.Count;

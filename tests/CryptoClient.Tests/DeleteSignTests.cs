@@ -114,7 +114,7 @@ namespace CryptoClient.Tests
           Assert.IsType<DeleteSign_Analysis>(wizard.Engine.ActivePage);
           Ui.Click(wizard.NextButton);
           Ui.WaitFor(() => wizard.Engine.ActivePage is DeleteSign_Signs);
-          DataGridView tree = Ui.Find<DataGridView>((Control)wizard.Engine.ActivePage, "dataGridView");
+          DataGridView tree = Ui.Find<DataGridView>(wizard.Engine.ActivePage, "dataGridView");
           int rows = tree.Rows.Count;
           Assert.Contains(Resources.DeleteSign_Signs_NoSigns, Ui.MessageText(() => Ui.Click(wizard.NextButton)));
           foreach (DataGridViewRow row in tree.Rows)
@@ -129,7 +129,7 @@ namespace CryptoClient.Tests
           Assert.IsType<DeleteSign_Proceed>(wizard.Engine.ActivePage);
           Ui.Click(wizard.NextButton);
           Ui.WaitFor(() => wizard.Engine.ActivePage is DeleteSign_Results);
-          results = Ui.Find<DataGridView>((Control)wizard.Engine.ActivePage, "dataGridView").Rows.Cast<DataGridViewRow>()
+          results = Ui.Find<DataGridView>(wizard.Engine.ActivePage, "dataGridView").Rows.Cast<DataGridViewRow>()
             .Select(r => (string)r.Cells["Column_Result"].Value).ToArray();
         }
         finally

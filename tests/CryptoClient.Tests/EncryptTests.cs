@@ -77,7 +77,7 @@ namespace CryptoClient.Tests
           wizard.Show();
           Ui.Click(wizard.NextButton);
           // Yes to the skip while the first file, which cannot be opened, is current.
-          Ui.Modal<Form>(() => Ui.Click(Ui.Find<Button>((Control)wizard.Engine.ActivePage, "button_Pass")), box => box.DialogResult = DialogResult.Yes);
+          Ui.Modal<Form>(() => Ui.Click(Ui.Find<Button>(wizard.Engine.ActivePage, "button_Pass")), box => box.DialogResult = DialogResult.Yes);
           Ui.WaitFor(() => wizard.Engine.ActivePage is Encrypt_Results);
           Assert.Equal(new[] { ProceedState.Error, ProceedState.OK }, context.Tasks.Select(t => t.Result.State).ToArray());
           wizard.Close();

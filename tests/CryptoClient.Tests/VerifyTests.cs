@@ -55,7 +55,7 @@ namespace CryptoClient.Tests
         wizard.Show();
         try
         {
-          Ui.Find<FilesGrid>((Control)wizard.Engine.ActivePage, "filesGrid_Attached").AddFiles(files);
+          Ui.Find<FilesGrid>(wizard.Engine.ActivePage, "filesGrid_Attached").AddFiles(files);
           Ui.Click(wizard.NextButton);
           Assert.IsType<Verify_Proceed>(wizard.Engine.ActivePage);
           Ui.Click(wizard.NextButton);
@@ -84,7 +84,7 @@ namespace CryptoClient.Tests
     {
       Ui.Click(wizard.NextButton);
       Assert.IsType<Verify_Results>(wizard.Engine.ActivePage);
-      DataGridView grid = Ui.Find<DataGridView>((Control)wizard.Engine.ActivePage, "dataGridView");
+      DataGridView grid = Ui.Find<DataGridView>(wizard.Engine.ActivePage, "dataGridView");
       return grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Column_Result"].Value).ToArray();
     }
 

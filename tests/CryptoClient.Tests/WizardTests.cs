@@ -53,7 +53,7 @@ namespace CryptoClient.Tests
         wizard.Show();
         Assert.IsType<Encrypt_Proceed>(wizard.Engine.ActivePage);
         // The page asks whether to close; the question is dismissed without a yes.
-        Assert.Contains((string)SPS.UI.WinForms.Wizard.UIStrings.QCloseWizard, Ui.MessageText(() => wizard.Close()));
+        Assert.Contains(SPS.UI.WinForms.Wizard.UIStrings.QCloseWizard, Ui.MessageText(() => wizard.Close()));
         Assert.False(wizard.IsDisposed);
         wizard.Dispose();
       });
