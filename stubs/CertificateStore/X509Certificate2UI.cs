@@ -21,7 +21,7 @@ namespace SPS.UI.WinForms.CertificateStore.Viewer
             using (CertificateForm form = new CertificateForm(certificate))
             {
                 if (owner != null)
-                    form.ShowDialog(owner.FindForm() ?? (IWin32Window)owner);
+                    form.ShowDialog(owner.FindForm() ?? owner);
                 else
                     form.ShowDialog();
             }
